@@ -1,0 +1,34 @@
+using System;
+using System.Data.SqlClient;
+
+namespace ElleLia
+{
+    public class DropIndex 
+    {
+        /// <summary>
+        /// Exceptions from the DROP are swallowed, so callers cannot tell whether the index was
+        /// actually removed.
+        /// </summary>
+        public void Execute(DBConnectionData dbData, string tableName, string indexName)
+        {
+            string connString = GetConnectionString.Execute(dbData);
+
+            using (SqlConnection conn = new SqlConnection(connString))
+            {
+                conn.Open();
+
+                try
+                {
+                    // Both names are bracket-quoted with closing brackets doubled; the table name
+                    // is used without a schema.
+                    SqlCommand cmd = new SqlCommand($"DROP INDEX [{indexName.Replace("]", "]]")}] on [{tableName.Replace("]", "]]")}]", conn);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception ex) 
+                {
+                    // Ignore!
+                }
+            }
+        }
+    }
+}

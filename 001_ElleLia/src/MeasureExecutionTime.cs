@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics;
+
+namespace ElleLia 
+{
+    public class MeasureExecutionTime {
+        /// <summary>
+        /// Returns the elapsed milliseconds; if the action throws, the exception passes through and
+        /// no time is returned.
+        /// </summary>
+        public long Execute(Action action) {
+            long time = 0;
+
+            Stopwatch stopWatch = new Stopwatch();
+
+            stopWatch.Start();
+
+            action();
+
+            stopWatch.Stop();
+
+            time = stopWatch.ElapsedMilliseconds;
+
+            return time;
+        }
+    }
+}

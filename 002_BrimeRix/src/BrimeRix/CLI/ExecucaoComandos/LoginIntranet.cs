@@ -1,0 +1,58 @@
+using BrimeRix.UseCases.Intranet;
+using BrimeRix.UseCases.BrimeRixDb;
+using BrimeRix.UseCases.Negocio;
+
+namespace BrimeRix.CLI.ExecucaoComandos
+{
+    public class LoginIntranet
+    {
+        public void _(string usuario, string senha, string drive)
+        {
+            var ret = new FazerLogin()._(new FazerLogin.Input
+            {
+                Usuario = usuario,
+                Senha = senha,
+            });
+
+            ret.Wait();
+
+            var resultado = ret.Result.RBang();
+
+            if (resultado.Valido)
+            {
+                // Salva os dados de login para que o usuario nao precise digitar novamente
+                new SalvarDadosDeLogin()._(new SalvarDadosDeLogin.Input
+                {
+                    Login = usuario,
+                    Senha = senha,
+                }).RBang();
+
+                // Salva o token
+                new SalvarToken()._(new SalvarToken.Input
+                {
+                    Token = resultado.Token
+                }).RBang();
+
+                // Obtem os dados de acesso ao banco de dados disponiveis na intranet
+                var ret2 = new ObterDadosDeAcessoNaIntranet()._(new ObterDadosDeAcessoNaIntranet.Input
+                {
+                    Token = resultado.Token
+                });
+                ret2.Wait();
+
+                var resultado2 = ret2.Result.RBang();
+
+                // Salva os dados de acesso ao banco de dados
+                new SalvarDadosDeAcessoBancoBrimeRix()._(new SalvarDadosDeAcessoBancoBrimeRix.Input
+                {
+                    Host = resultado2.Host,
+                    Login = resultado2.Usuario,
+                    Senha = resultado2.Senha
+                });
+
+                // Salva o drive dos diretorios do brimerix
+                DriveDeDiretorios.Salvar(drive);
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using BrimeRix.DB;
+using BrimeRix.UseCases.Negocio;
+using Newtonsoft.Json;
+
+namespace BrimeRix.CLI.ExecucaoComandos
+{
+    public class ObterDadosBanco
+    {
+        public int _(string? codigo = null, string? nome = null, string codigoExterno = null)
+        {
+            if (string.IsNullOrEmpty(codigo) && string.IsNullOrEmpty(nome) && string.IsNullOrEmpty(codigoExterno))
+            {
+                Console.WriteLine("Informe o codigo, nome do banco ou codigo externo do banco");
+                return CodigosErro.PARAMETROS_INVALIDOS;
+            }
+
+            using var dbContext = new ObterDBContext()._(ObterDadosDeAcessoBancoBrimeRixParaCLI._);
+            var banco = new BuscarBancos()._(dbContext, new BuscarBancos.Input
+            {
+                CodigoBanco = codigo,
+                NomeBanco = nome,
+                CodigoExterno = codigoExterno,
+            }).RBang().Bancos
+            .First();
+
+            Console.WriteLine(JsonConvert.SerializeObject(banco, Formatting.Indented));
+            return 0;
+        }
+    }
+}

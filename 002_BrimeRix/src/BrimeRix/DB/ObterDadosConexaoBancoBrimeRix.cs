@@ -1,0 +1,8 @@
+namespace BrimeRix.DB;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class ObterDadosConexaoBancoBrimeRix
+{
+}

@@ -1,0 +1,25 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using BrimeRix.DB;
+using Microsoft.EntityFrameworkCore;
+
+namespace BrimeRix.Migrations
+{
+    [DbContext(typeof(BrimeRixDBContext))]
+	[Migration("20230513203349_Criar_Coluna_Ordem_Tabela_ArquivoBanco")]
+    public class Criar_Coluna_Ordem_Tabela_ArquivoBanco_20230513203349 : Migration
+    {
+        /// <summary>
+        /// The check skips the change when Ordem exists. The column is declared NOT NULL with no
+        /// default, so every insert must supply Ordem.
+        /// </summary>
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.Sql(@"
+                if not exists (select 1 from INFORMATION_SCHEMA.COLUMNS where TABLE_NAME = 'ArquivoBanco' and COLUMN_NAME = 'Ordem')
+                alter table ArquivoBanco 
+                add Ordem int not null
+            ");
+        }
+    }
+}

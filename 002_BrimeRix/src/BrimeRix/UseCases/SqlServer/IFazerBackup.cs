@@ -1,0 +1,9 @@
+using BrimeRix.Utils;
+
+namespace BrimeRix.UseCases.SqlServer
+{
+    public interface IFazerBackup
+    {
+        ResultadoOperacao<FazerBackup.Output> _(FazerBackup.Input input);
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrimeRix.UseCases.SqlServer
+{
+    public enum TipoNomeLogico
+    {
+        DATA,
+        LOG
+    }
+}
