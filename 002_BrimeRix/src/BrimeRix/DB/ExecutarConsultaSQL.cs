@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Meta.Lib.Modelos.Logs;
+using BrimeRix.Logs;
 using System.Data.SqlClient;
 using System.Data;
 using BrimeRix.DB;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using Meta.Lib.Modelos.Logs;
+using BrimeRix.Logs;
 using System.Text.RegularExpressions;
 using System.Data;
 

@@ -1,4 +1,5 @@
 using BrimeRix.DB;
+using BrimeRix.UseCases.FS;
 using BrimeRix.UseCases.Negocio;
 using BrimeRix.UseCases.S3;
 
