@@ -62,9 +62,9 @@ s3 = boto3.client('s3', endpoint_url='http://127.0.0.1:5000', aws_access_key_id=
                   aws_secret_access_key='teste', region_name='us-east-1')
 try:
     s3.create_bucket(Bucket='brimerix')
-    print('bucket brimerix created')
+    print('bucket brimerix ready')
 except (s3.exceptions.BucketAlreadyOwnedByYou, s3.exceptions.BucketAlreadyExists):
-    print('bucket brimerix already exists')
+    print('bucket brimerix ready (already there)')
 " || rc=1
 else
     rc=1
