@@ -45,17 +45,17 @@ namespace BrimeRixGui.Pages
             {
                 try
                 {
-                    using (var DBContext = new ObterDBContextGui().Exec())
+                    using (var DBContext = new ObterDBContextGui().Executar())
                     {
                         var input = new AlterarBanco.Input()
                         {
                             CodigoBanco = model.CodigoBanco,
                             DescricaoAlteracao = descricaoAlteracao,
-                            OidUsuario = UsuarioLogado.Exec().Oid,
+                            OidUsuario = UsuarioLogado.Obter().Oid,
                             NomeBancoLocal = nomeBancoLocal
                         };
 
-                        var resultado = new AlterarBanco().Exec(input, DBContext, DadosConexaoSqlServer.ObterDadosConexao());
+                        var resultado = new AlterarBanco()._(input, DBContext, DadosConexaoSqlServer.ObterDadosConexao());
                         // Error E0009 is shown to the user in a dialog instead of going through
                         // the generic handling. The return still runs the finally block.
                         if (resultado.Status == StatusOperacao.ERRO && resultado.Erro.CodigoErro == "E0009")
@@ -77,7 +77,7 @@ namespace BrimeRixGui.Pages
                 }
                 catch (Exception ex)
                 {
-                    TratarExcecaoDesconhecidaDeBackgroundThread.Exec(ex);
+                    TratarExcecaoDesconhecidaDeBackgroundThread.Executar(ex);
                 }
                 finally
                 {

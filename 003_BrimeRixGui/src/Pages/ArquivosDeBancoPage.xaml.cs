@@ -29,10 +29,30 @@ namespace BrimeRixGui.Pages
 
         private void AtualizarListaArquivosBanco()
         {
+            using (var dbContext = new ObterDBContextGui().Executar())
+            {
+                dgArquivosBanco.ItemsSource = new ListarArquivosBanco()._(new ListarArquivosBanco.Input
+                {
+                    CodigoBanco = model.CodigoBanco
+                }, dbContext).RBang().ArquivosBanco;
+            }
         }
 
         private void BotaoMaisInformacoesClicado(object sender, RoutedEventArgs e)
         {
+            var arquivo = (sender as Button).DataContext as ListarArquivosBanco.Output.Arquivo;
+
+            // Files without a change description open nothing.
+            if (string.IsNullOrEmpty(arquivo?.Alteracao))
+            {
+                MessageBox.Show("Este arquivo não tem descrição da alteração.");
+                return;
+            }
+
+            new Windows.Mensagem("Consultando descrição do arquivo", arquivo.NomeArquivo ?? "", arquivo.Alteracao)
+            {
+                WindowStartupLocation = WindowStartupLocation.CenterOwner
+            }.ShowDialog();
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ namespace BrimeRixGui.Pages
 
                         using (var dbContext = new ObterDBContextGui().Executar())
                         {
-                            restaurarBanco.Executar(
+                            restaurarBanco._(
                                  new RestaurarBanco.Input
                                  {
                                      CodigoBanco = dadosBanco.Codigo,

@@ -54,9 +54,9 @@ public partial class BancosPage : Page
         // which is sent as NomeBanco and also as both approximate filters.
         codigoNome = (codigoNome ?? "").Replace("#", "").Replace("@", "");
 
-        using (var dBContext = new ObterDBContextGui().Obter())
+        using (var dBContext = new ObterDBContextGui().Executar())
         {
-            var bancosCompletos = new BuscarBancos().Executar(dBContext, new BuscarBancos.Input()
+            var bancosCompletos = new BuscarBancos()._(dBContext, new BuscarBancos.Input()
             {
                 CodigoAproximado = isNome && isCodigo ? null : codigoNome,
                 NomeAproximado = isNome && isCodigo ? null : codigoNome,
@@ -214,9 +214,9 @@ public partial class BancosPage : Page
             {
                 try
                 {
-                    using (var dBContext = new ObterDBContextGui().Obter())
+                    using (var dBContext = new ObterDBContextGui().Executar())
                     {
-                        new ExcluirBanco().Executar(new ExcluirBanco.Input()
+                        new ExcluirBanco()._(new ExcluirBanco.Input()
                         {
                             CodigoBanco = banco.Codigo
                         }, dBContext).RBang();
@@ -376,9 +376,9 @@ public partial class BancosPage : Page
         {
             // Locking runs synchronously on the UI thread. RBang throws on a failed result, and
             // then the list is not refreshed.
-            using (var dBContext = new ObterDBContextGui().Obter())
+            using (var dBContext = new ObterDBContextGui().Executar())
             {
-                new BloquearBanco().Executar(new BloquearBanco.Input()
+                new BloquearBanco()._(new BloquearBanco.Input()
                 {
                     CodigoBanco = banco.Codigo,
                     OidUsuario = UsuarioLogado.Obter().Oid
@@ -396,9 +396,9 @@ public partial class BancosPage : Page
 
         if (MessageBox.Show("Confirma o desbloqueio do banco " + banco.Nome + "?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
-            using (var dBContext = new ObterDBContextGui().Obter())
+            using (var dBContext = new ObterDBContextGui().Executar())
             {
-                new DesbloquearBanco().Executar(new DesbloquearBanco.Input()
+                new DesbloquearBanco()._(new DesbloquearBanco.Input()
                 {
                     CodigoBanco = banco.Codigo
                 }, dBContext).RBang();

@@ -64,15 +64,15 @@ public partial class ClonarBancoPage : Page
             {
                 try
                 {
-                    using (var dBContext = new ObterDBContextGui().Obter())
+                    using (var dBContext = new ObterDBContextGui().Executar())
                     {
-                        new CriarBancoFilho().Executar(new CriarBancoFilho.Input()
+                        new CriarBancoFilho()._(new CriarBancoFilho.Input()
                         {
                             CodigoBancoPai = model.CodigoBancoPai,
                             Nome = nome,
                             OidUsuario = UsuarioLogado.Obter().Oid,
                             UsarCodigoComoNome = usarCodigoComoNome
-                        }, new ObterDadosConexaoSqlServerLocal().Obter(), dBContext).RBang();
+                        }, DadosConexaoSqlServer.ObterDadosConexao(), dBContext).RBang();
                     }
                 }
                 catch (Exception ex)

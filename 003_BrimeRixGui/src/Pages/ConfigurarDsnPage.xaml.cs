@@ -31,7 +31,7 @@ namespace BrimeRixGui.Pages
             {
                 try
                 {
-                    new ConfigurarDSN().Executar(
+                    new ConfigurarDSN()._(
                         DadosConexaoSqlServer.ObterDadosConexao(),
                         nomeBanco
                     ).RBang();

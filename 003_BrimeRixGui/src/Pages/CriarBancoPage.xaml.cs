@@ -71,14 +71,14 @@ namespace BrimeRixGui.Pages
                     // block ends.
                     using var db = new ObterDBContextGui().Executar();
 
-                    var resultadoCriarNovoBanco = criarNovoBanco.Executar(
+                    var resultadoCriarNovoBanco = criarNovoBanco._(
                         new CriarNovoBanco.Input()
                         {
                             NomeBancoLocal = nomeBancoLocal,
                             CodigoExterno = codigoExterno,
                             Nome = descricaoCurta,
                             Descricao = descricaoLonga,
-                            OidUsuario = UsuarioLogado.Executar().Oid,
+                            OidUsuario = UsuarioLogado.Obter().Oid,
                             UsarCodigoComoNome = usarComoComoNome
                         },
                         db,

@@ -31,7 +31,7 @@ namespace BrimeRixGui.Pages
                 try
                 {
                     new CriarSnapshot()
-                        .Executar
+                        ._
                         (
                             new CriarSnapshot.Input()
                             {

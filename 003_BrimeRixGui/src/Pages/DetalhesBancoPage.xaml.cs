@@ -50,7 +50,7 @@ namespace BrimeRixGui.Pages
             // context.
             using var db = new ObterDBContextGui().Executar();
 
-            var resultado = new ListarDescendenciaBanco().Executar(
+            var resultado = new ListarDescendenciaBanco()._(
                 new ListarDescendenciaBanco.Input()
                 {
                     CodigoBanco = model.DadosBanco.Codigo,
@@ -72,7 +72,7 @@ namespace BrimeRixGui.Pages
         {
             using var db = new ObterDBContextGui().Executar();
 
-            var resultado = new ListarArquivosBanco().Executar(
+            var resultado = new ListarArquivosBanco()._(
                 new ListarArquivosBanco.Input()
                 {
                     CodigoBanco = model.DadosBanco.Codigo,
@@ -127,12 +127,12 @@ namespace BrimeRixGui.Pages
 
             // This lookup opens its context through the CLI access settings, unlike the other
             // queries on this page, which use ObterDBContextGui.
-            using var db = new BrimeRix.DB.ObterDBContext().Executar(
-                BrimeRix.CLI.ObterDadosDeAcessoBancoBrimeRixParaCLI.Executar
+            using var db = new BrimeRix.DB.ObterDBContext()._(
+                BrimeRix.CLI.ObterDadosDeAcessoBancoBrimeRixParaCLI._
             );
 
             // First throws if the search returns no database with this name.
-            var banco = new BuscarBancos().Executar(db, new BuscarBancos.Input()
+            var banco = new BuscarBancos()._(db, new BuscarBancos.Input()
             {
                 NomeBanco = row.Nome
             }).RBang().Bancos.First();

@@ -28,13 +28,13 @@ namespace BrimeRixGui.Pages
         {
             using var db = new ObterDBContextGui().Executar();
 
-            new AlterarInformacoesArquivoBanco().Executar(
+            new AlterarInformacoesArquivoBanco()._(
                 new AlterarInformacoesArquivoBanco.Input()
                 {
                     CodigoBanco = model.DadosBanco.Codigo,
                     NomeArquivo = model.DadosArquivoBanco.Nome,
                     Alteracao = txtAlteracao.Text.Trim(),
-                    OidUsuario = UsuarioLogado.Executar().Oid,
+                    OidUsuario = UsuarioLogado.Obter().Oid,
                 },
                 db
             ).RBang();

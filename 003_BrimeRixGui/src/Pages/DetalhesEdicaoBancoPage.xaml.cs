@@ -45,7 +45,7 @@ public partial class DetalhesEdicaoBancoPage : Page
     {
         using (var dbContext = new ObterDBContextGui().Executar())
         {
-            var resultadoListagemArquivosBanco = new ListarArquivosBanco().Executar(input: new ListarArquivosBanco.Input
+            var resultadoListagemArquivosBanco = new ListarArquivosBanco()._(input: new ListarArquivosBanco.Input
             {
                 CodigoBanco = model.DadosBanco.Codigo
             }
@@ -83,12 +83,12 @@ public partial class DetalhesEdicaoBancoPage : Page
     {
         using (var dbContext = new ObterDBContextGui().Executar())
         {
-            new AlterarInformacoesBanco().Executar(new AlterarInformacoesBanco.Input
+            new AlterarInformacoesBanco()._(new AlterarInformacoesBanco.Input
             {
                 CodigoBanco = model.DadosBanco.Codigo,
                 Nome = txtNome.Text.Trim(),
                 Descricao = txtDescricao.Text.Trim(),
-                OidUsuario = UsuarioLogado.Instance().Oid
+                OidUsuario = UsuarioLogado.Obter().Oid
             }, dbContext).RBang();
 
             // Split is on commas only, with no trimming of each piece, so "a, b" yields "a" and "
@@ -99,7 +99,7 @@ public partial class DetalhesEdicaoBancoPage : Page
             // is saved.
             if (tags != null && (tagsOriginais == null || !tags.SequenceEqual(tagsOriginais)))
             {
-                new EditarTags().Executar(new EditarTags.Input
+                new EditarTags()._(new EditarTags.Input
                 {
                     CodigoBanco = model.DadosBanco.Codigo,
                     Tags = tags

@@ -35,7 +35,7 @@ public partial class DuplicarBancoPage : Page
             {
                 try
                 {
-                    banco.Executar(new MuDbData.Input
+                    banco._(new MuDbData.Input
                     {
                         BancoOrigem = nomeBancoOrigem,
                         BancoDestino = nomeBancoDestino,

@@ -50,12 +50,12 @@ public partial class ExecucaoScriptFichaPAPage : Page
             {
                 try
                 {
-                    new ExecutarScriptDeFichaPAEmBanco().Executar(new ExecutarScriptDeFichaPAEmBanco.Input
+                    new ExecutarScriptDeFichaPAEmBanco()._(new ExecutarScriptDeFichaPAEmBanco.Input
                     {
                         NumerosFichasPAs = numerosFichasPAs,
                         NomeBanco = NomeBanco,
-                        Token = UsuarioLogado.Instance().Token,
-                        OidUsuarioLogado = UsuarioLogado.Instance().Oid,
+                        Token = UsuarioLogado.Obter().Token,
+                        OidUsuarioLogado = UsuarioLogado.Obter().Oid,
                     }, new ExecutarScriptDeFichaPAEmBanco.ParametrosCasoDeUso
                     {
                         RestaurarBanco = new RestaurarBanco(),

@@ -31,7 +31,7 @@ public partial class RestaurarSnapshotPage : Page
         {
             try
             {
-                banco.Executar(new RestaurarSnapshot.Input
+                banco._(new RestaurarSnapshot.Input
                 {
                     DadosConexao = DadosConexaoSqlServer.ObterDadosConexao() with { Banco = nomeBanco },
                     NomeSnapshot = nomeSnapshot,

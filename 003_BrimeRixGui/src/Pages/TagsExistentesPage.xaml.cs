@@ -15,7 +15,7 @@ public partial class TagsExistentesPage : Page
 
     private void Page_Loaded(object sender, RoutedEventArgs e)
     {
-        var tags = new ListarTagsExistentes().Executar(new ObterDBContextGui().Executar()).RBang().Tags;
+        var tags = new ListarTagsExistentes()._(new ObterDBContextGui().Executar()).RBang().Tags;
 
         // Tags are sorted here with ordinal-insensitive default string ordering, one per line,
         // matching the page's "alphabetical order" label.
