@@ -8,7 +8,7 @@ namespace BrimeRix.Utils
     public static class ArquivoDoUsuario
     {
         public static string Caminho(string nome) => Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BrimeRix", nome + ".json");
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "BrimeRix", nome + ".json");
 
         public static void Salvar(string nome, object dados)
         {

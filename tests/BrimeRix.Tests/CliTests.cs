@@ -1,0 +1,71 @@
+using BrimeRix.CLI;
+using Xunit;
+
+namespace BrimeRix.Tests;
+
+/// <summary>
+/// B.0 and the CLI's own rules: help, unknown command, required parameters, LISTA values, booleans.
+/// </summary>
+public class CliTests
+{
+    [Fact]
+    public void Sem_argumentos_lista_os_comandos()
+    {
+        var (codigo, saida) = Ambiente.Executar();
+
+        Assert.Equal(0, codigo);
+        Assert.Contains("Comandos:", saida);
+        Assert.Contains("restaurarTodosBancos: Restaura todos os bancos", saida);
+    }
+
+    [Fact]
+    public void Help_de_um_comando_explica_seus_parametros_e_nao_o_executa()
+    {
+        var (codigo, saida) = Ambiente.Executar("restaurar", "-nomeLocal", "x", "-help");
+
+        Assert.Equal(0, codigo);
+        Assert.Contains("Comando restaurar", saida);
+        Assert.Contains("nomeLocal:  (STRING)", saida);
+        Assert.Contains("excluirBak:  (BOOLEANO)", saida);
+        Assert.DoesNotContain("Informe o codigo", saida);
+    }
+
+    [Fact]
+    public void Comando_desconhecido_e_informado()
+    {
+        var (codigo, saida) = Ambiente.Executar("fazerCafe");
+
+        Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
+        Assert.Contains("Comando fazerCafe não encontrado", saida);
+    }
+
+    [Fact]
+    public void Parametro_obrigatorio_ausente_e_informado()
+    {
+        var (codigo, saida) = Ambiente.Executar("alterarBanco", "-nomeBanco", "x");
+
+        Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
+        Assert.Contains("Parâmetros obrigatórios não informados:", saida);
+        Assert.Contains("descricaoAlteracao", saida);
+    }
+
+    [Fact]
+    public void Valor_de_LISTA_fora_da_lista_e_recusado()
+    {
+        var (codigo, saida) = Ambiente.Executar("restaurarTodosBancos", "-identificador", "id");
+
+        Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
+        Assert.Contains("Valores possiveis para parametro identificador: nome, codigo", saida);
+    }
+
+    [Fact]
+    public void Booleano_presente_e_true_e_ausente_e_false()
+    {
+        var comando = CLI.CLI.ObterComandoDecodificado(new[] { "restaurar", "-excluirBak", "-nomeLocal", "x" });
+
+        Assert.Equal(true, comando.Parametros["excluirBak"]);
+        Assert.Equal(false, comando.Parametros["naoExtrairSeArquivoBakExistir"]);
+        Assert.Equal("x", comando.Parametros["nomeLocal"]);
+        Assert.Null(comando.Parametros["codigoBanco"]);
+    }
+}
