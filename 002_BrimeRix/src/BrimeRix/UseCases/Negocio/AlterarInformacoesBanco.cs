@@ -5,8 +5,7 @@ using BrimeRix.Utils;
 namespace BrimeRix.UseCases.Negocio
 {
     /// <summary>
-    /// Troca o nome e a descricao de um banco do catalogo. Recusa um nome vazio, um nome que outro banco
-    /// ja usa e um banco bloqueado por outro usuario.
+    /// Troca o nome e a descricao de um banco do catalogo. Recusa um banco bloqueado por outro usuario.
     /// </summary>
     public class AlterarInformacoesBanco
     {
@@ -26,13 +25,6 @@ namespace BrimeRix.UseCases.Negocio
         {
             try
             {
-                var nome = input.Nome?.Trim();
-
-                if (string.IsNullOrEmpty(nome))
-                {
-                    return ResultadoOperacao<Output>.Falha("Informe o nome do banco");
-                }
-
                 var banco = dbContext.Bancos.FirstOrDefault(b => b.Codigo == input.CodigoBanco && (b.Excluido == null || b.Excluido == 0));
 
                 if (banco == null)
@@ -45,12 +37,7 @@ namespace BrimeRix.UseCases.Negocio
                     return ResultadoOperacao<Output>.Falha($"O banco {banco.Nome} está bloqueado por outro usuário");
                 }
 
-                if (dbContext.Bancos.Any(b => b.Nome == nome && b.Id != banco.Id && (b.Excluido == null || b.Excluido == 0)))
-                {
-                    return ResultadoOperacao<Output>.Falha($"Já existe um banco com o nome {nome}");
-                }
-
-                banco.Nome = nome;
+                banco.Nome = input.Nome;
                 banco.Descricao = input.Descricao;
                 dbContext.SaveChanges();
 

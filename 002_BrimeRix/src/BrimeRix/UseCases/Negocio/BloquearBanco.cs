@@ -30,11 +30,6 @@ namespace BrimeRix.UseCases.Negocio
                     return ResultadoOperacao<Output>.Falha($"Banco de código {input.CodigoBanco} não encontrado");
                 }
 
-                if (banco.BloquearAlteracoes == 1)
-                {
-                    return ResultadoOperacao<Output>.Falha($"O banco {banco.Nome} não aceita alterações, por isso não pode ser bloqueado");
-                }
-
                 // Bloquear de novo o que ja e seu nao muda nada; o bloqueio de outro usuario e mantido.
                 if (banco.BloqueadoPorId != null && banco.BloqueadoPorId != input.OidUsuario)
                 {

@@ -49,16 +49,6 @@ namespace BrimeRix.UseCases.Negocio
                     return ResultadoOperacao<Output>.Falha("Informe o nome do banco ou use o código como nome");
                 }
 
-                if (!input.UsarCodigoComoNome && CriarNovoBanco.NomeEmUso(dbContext, nome))
-                {
-                    return ResultadoOperacao<Output>.Falha($"Já existe um banco com o nome {nome}");
-                }
-
-                if (!input.UsarCodigoComoNome && BancoExiste._(dadosConexao with { Banco = nome }))
-                {
-                    return ResultadoOperacao<Output>.Falha($"Já existe um banco local com o nome {nome}");
-                }
-
                 var proximoCodigo = new ObterProximoCodigoBanco()._(dbContext);
                 if (proximoCodigo.Status == StatusOperacao.ERRO)
                 {
@@ -69,10 +59,6 @@ namespace BrimeRix.UseCases.Negocio
                 if (input.UsarCodigoComoNome)
                 {
                     nome = codigo;
-                    if (CriarNovoBanco.NomeEmUso(dbContext, nome) || BancoExiste._(dadosConexao with { Banco = nome }))
-                    {
-                        return ResultadoOperacao<Output>.Falha($"Já existe um banco com o nome {nome}");
-                    }
                 }
 
                 var restauracao = new RestaurarBanco()._(new RestaurarBanco.Input

@@ -6,7 +6,6 @@ namespace BrimeRix.UseCases.SqlServer
 {
     /// <summary>
     /// Duplica um banco local (ElleLia CloneDatabase: backup temporario e restauracao com o novo nome).
-    /// Recusa uma origem que nao existe e um destino que ja existe.
     /// </summary>
     public class ClonarBanco
     {
@@ -22,29 +21,8 @@ namespace BrimeRix.UseCases.SqlServer
 
         public ResultadoOperacao<Output> _(Input input, DadosConexao dadosConexao)
         {
-            if (string.IsNullOrWhiteSpace(input.BancoOrigem) || string.IsNullOrWhiteSpace(input.BancoDestino))
-            {
-                return ResultadoOperacao<Output>.Falha("Informe o banco de origem e o banco de destino");
-            }
-
-            if (input.BancoOrigem == input.BancoDestino)
-            {
-                return ResultadoOperacao<Output>.Falha("O banco de destino deve ser diferente do banco de origem");
-            }
-
             try
             {
-                if (!BancoExiste._(dadosConexao with { Banco = input.BancoOrigem }))
-                {
-                    return ResultadoOperacao<Output>.Falha($"O banco {input.BancoOrigem} não existe");
-                }
-
-                // A restauracao do ElleLia usa REPLACE: um destino que ja existe seria sobrescrito
-                if (BancoExiste._(dadosConexao with { Banco = input.BancoDestino }))
-                {
-                    return ResultadoOperacao<Output>.Falha($"O banco {input.BancoDestino} já existe");
-                }
-
                 new CloneDatabase().Execute(dadosConexao.Host, dadosConexao.Porta, dadosConexao.Usuario, dadosConexao.Senha,
                     input.BancoOrigem, input.BancoDestino);
 

@@ -53,11 +53,6 @@ namespace BrimeRix.UseCases.BrimeRixDb.Banco
                     return Recusar("Informe o nome do banco ou use o código como nome");
                 }
 
-                if (!input.UsarCodigoComoNome && NomeEmUso(dbContext, nome))
-                {
-                    return Recusar($"Já existe um banco com o nome {nome}");
-                }
-
                 if (!BancoExiste._(dadosConexao with { Banco = nomeBancoLocal }))
                 {
                     return Recusar($"O banco local {nomeBancoLocal} não existe");
@@ -73,10 +68,6 @@ namespace BrimeRix.UseCases.BrimeRixDb.Banco
                 if (input.UsarCodigoComoNome)
                 {
                     nome = codigo;
-                    if (NomeEmUso(dbContext, nome))
-                    {
-                        return Recusar($"Já existe um banco com o nome {nome}");
-                    }
                 }
 
                 return _Registrar(new Registro
@@ -99,9 +90,6 @@ namespace BrimeRix.UseCases.BrimeRixDb.Banco
 
         private static ResultadoOperacao<Output> Recusar(string mensagem) =>
             ResultadoOperacao<Output>.Falha(mensagem, CODIGO_ERRO_DADOS_INVALIDOS);
-
-        internal static bool NomeEmUso(BrimeRixDBContext dbContext, string nome) =>
-            dbContext.Bancos.Any(b => b.Nome == nome && (b.Excluido == null || b.Excluido == 0));
 
         /// <summary>
         /// O que entra no catalogo; CriarBancoFilho usa os mesmos passos com o banco pai.
