@@ -57,41 +57,10 @@ namespace BrimeRix.UseCases.Negocio
                     .Max(a => (int?)a.Ordem) ?? 0) + 1;
 
                 var nomeArquivo = $"{banco.Codigo}_{ordem}.zip";
-                var pasta = DriveDeDiretorios.ObterPastaBrimeRix();
-                var arquivoBak = pasta + $"{banco.Codigo}_{ordem}.bak";
-                var arquivoZip = pasta + nomeArquivo;
-
-                var backup = new FazerBackup()._(new FazerBackup.Input
-                {
-                    DadosConexao = dadosConexao,
-                    NomeBanco = input.NomeBancoLocal,
-                    ArquivoBak = arquivoBak
-                });
+                var backup = _EnviarVersao(nomeArquivo, input.NomeBancoLocal, dadosConexao);
                 if (backup.Status == StatusOperacao.ERRO)
                 {
                     return ResultadoOperacao<Output>.Falha(backup.Erro.Mensagem);
-                }
-
-                var compactacao = new CompactarBackup()._(new CompactarBackup.Input
-                {
-                    ArquivoBak = arquivoBak,
-                    ArquivoZip = arquivoZip
-                });
-                File.Delete(arquivoBak);
-                if (compactacao.Status == StatusOperacao.ERRO)
-                {
-                    return ResultadoOperacao<Output>.Falha(compactacao.Erro.Mensagem);
-                }
-
-                var envio = new EnviarArquivoS3()._(new EnviarArquivoS3.Input
-                {
-                    CaminhoArquivo = arquivoZip,
-                    NomeArquivo = nomeArquivo
-                }, ObterDadosAutenticacaoAWS._());
-                File.Delete(arquivoZip);
-                if (envio.Status == StatusOperacao.ERRO)
-                {
-                    return ResultadoOperacao<Output>.Falha(envio.Erro.Mensagem);
                 }
 
                 GarantirUsuario._(dbContext, input.OidUsuario);
@@ -114,6 +83,47 @@ namespace BrimeRix.UseCases.Negocio
             {
                 return ResultadoOperacao<Output>.Falha($"Falha ao salvar o banco {input.CodigoBanco}: {ex.Message}");
             }
+        }
+
+        /// <summary>
+        /// Backup do banco local, zip e envio ao S3 com a chave nomeArquivo; aoEnviar avisa o envio.
+        /// </summary>
+        internal static ResultadoOperacao<FazerBackup.Output> _EnviarVersao(string nomeArquivo, string nomeBancoLocal, DadosConexao dadosConexao, Action aoEnviar = null)
+        {
+            var pasta = DriveDeDiretorios.ObterPastaBrimeRix();
+            var arquivoBak = pasta + Path.ChangeExtension(nomeArquivo, ".bak");
+            var arquivoZip = pasta + nomeArquivo;
+
+            var backup = new FazerBackup()._(new FazerBackup.Input
+            {
+                DadosConexao = dadosConexao,
+                NomeBanco = nomeBancoLocal,
+                ArquivoBak = arquivoBak
+            });
+            if (backup.Status == StatusOperacao.ERRO)
+            {
+                return backup;
+            }
+
+            var compactacao = new CompactarBackup()._(new CompactarBackup.Input
+            {
+                ArquivoBak = arquivoBak,
+                ArquivoZip = arquivoZip
+            });
+            File.Delete(arquivoBak);
+            if (compactacao.Status == StatusOperacao.ERRO)
+            {
+                return ResultadoOperacao<FazerBackup.Output>.Falha(compactacao.Erro.Mensagem);
+            }
+
+            aoEnviar?.Invoke();
+            var envio = new EnviarArquivoS3()._(new EnviarArquivoS3.Input
+            {
+                CaminhoArquivo = arquivoZip,
+                NomeArquivo = nomeArquivo
+            }, ObterDadosAutenticacaoAWS._());
+            File.Delete(arquivoZip);
+            return envio.Status == StatusOperacao.ERRO ? ResultadoOperacao<FazerBackup.Output>.Falha(envio.Erro.Mensagem) : backup;
         }
     }
 }

@@ -1,9 +1,6 @@
 using BrimeRix.DB;
 using BrimeRix.Logs;
-using BrimeRix.S3;
-using BrimeRix.UseCases.FS;
 using BrimeRix.UseCases.Negocio;
-using BrimeRix.UseCases.S3;
 using BrimeRix.UseCases.SqlServer;
 using BrimeRix.Utils;
 
@@ -108,50 +105,19 @@ namespace BrimeRix.UseCases.BrimeRixDb.Banco
         }
 
         /// <summary>
-        /// Backup do banco local, zip e envio ao S3, como em AlterarBanco, com a chave {codigo}_1.zip;
+        /// Backup do banco local, zip e envio ao S3 (AlterarBanco._EnviarVersao) com a chave {codigo}_1.zip;
         /// depois o Banco e o seu ArquivoBanco de Ordem 1, cada um com o seu SaveChanges.
         /// </summary>
         internal ResultadoOperacao<Output> _Registrar(Registro registro, BrimeRixDBContext dbContext, DadosConexao dadosConexao)
         {
             const int ordem = 1;
             var nomeArquivo = $"{registro.Codigo}_{ordem}.zip";
-            var pasta = DriveDeDiretorios.ObterPastaBrimeRix();
-            var arquivoBak = pasta + $"{registro.Codigo}_{ordem}.bak";
-            var arquivoZip = pasta + nomeArquivo;
 
             OnFazendoBackup?.Invoke();
-            var backup = new FazerBackup()._(new FazerBackup.Input
-            {
-                DadosConexao = dadosConexao,
-                NomeBanco = registro.NomeBancoLocal,
-                ArquivoBak = arquivoBak
-            });
+            var backup = AlterarBanco._EnviarVersao(nomeArquivo, registro.NomeBancoLocal, dadosConexao, () => OnFazendoUpload?.Invoke());
             if (backup.Status == StatusOperacao.ERRO)
             {
                 return ResultadoOperacao<Output>.Falha(backup.Erro.Mensagem);
-            }
-
-            var compactacao = new CompactarBackup()._(new CompactarBackup.Input
-            {
-                ArquivoBak = arquivoBak,
-                ArquivoZip = arquivoZip
-            });
-            File.Delete(arquivoBak);
-            if (compactacao.Status == StatusOperacao.ERRO)
-            {
-                return ResultadoOperacao<Output>.Falha(compactacao.Erro.Mensagem);
-            }
-
-            OnFazendoUpload?.Invoke();
-            var envio = new EnviarArquivoS3()._(new EnviarArquivoS3.Input
-            {
-                CaminhoArquivo = arquivoZip,
-                NomeArquivo = nomeArquivo
-            }, ObterDadosAutenticacaoAWS._());
-            File.Delete(arquivoZip);
-            if (envio.Status == StatusOperacao.ERRO)
-            {
-                return ResultadoOperacao<Output>.Falha(envio.Erro.Mensagem);
             }
 
             OnRegistrandoBanco?.Invoke();
