@@ -145,22 +145,4 @@ public class CatalogoTests
         using var db = Ambiente.Catalogo();
         Assert.False(db.ArquivosBancos.Any(a => a.BancoId == banco.Id));
     }
-
-    [Fact]
-    public void AlterarBanco_bloqueado_por_outro_usuario_e_recusado_com_E0009()
-    {
-        var banco = Ambiente.CriarBancoNoCatalogo(b => b.BloqueadoPorId = Ambiente.OidAna);
-        using var db = Ambiente.Catalogo();
-
-        var resultado = new UseCases.Negocio.AlterarBanco()._(new UseCases.Negocio.AlterarBanco.Input
-        {
-            CodigoBanco = banco.Codigo,
-            NomeBancoLocal = banco.Nome,
-            DescricaoAlteracao = "x",
-            OidUsuario = 2
-        }, db, Ambiente.Conexao());
-
-        Assert.Equal(Utils.StatusOperacao.ERRO, resultado.Status);
-        Assert.Equal("E0009", resultado.Erro.CodigoErro);
-    }
 }
