@@ -30,30 +30,22 @@ wait_port() { # name, port
     echo "$1 did not answer on port $2 in time, see .stubs/$1.log"; return 1
 }
 
-HAVE_SQL=0
-if [ -f stubs/SqlServer/SqlServer.csproj ]; then
-    HAVE_SQL=1
-    dotnet build stubs/SqlServer -c Release -v q || exit 1
-else
-    echo "stubs/SqlServer not there yet: skipping the SQL Server stand-in"
-fi
+dotnet build stubs/SqlServer -c Release -v q || exit 1
 dotnet build stubs/Intranet -c Release -v q || exit 1
 
 if ! command -v moto_server > /dev/null; then
     pip install 'moto[server]' || exit 1
 fi
 
-if [ $HAVE_SQL = 1 ]; then
-    SQL_DLL=$(ls stubs/SqlServer/bin/Release/net*/SqlServer.dll | head -1)
-    start sqlserver dotnet "$SQL_DLL" --data .stubs/sqlserver 1433
-fi
+SQL_DLL=$(ls stubs/SqlServer/bin/Release/net*/SqlServer.dll | head -1)
+start sqlserver dotnet "$SQL_DLL" --data .stubs/sqlserver 1433
 INTRANET_DLL=$(ls stubs/Intranet/bin/Release/net*/Intranet.dll | head -1)
 start intranet dotnet "$INTRANET_DLL" --port 5080 --usuarios stubs/Intranet/usuarios.json \
     --scripts stubs/Intranet/scripts --db-host 127.0.0.1 --db-user sa --db-password "$DB_PASSWORD"
 start s3 moto_server -H 127.0.0.1 -p 5000
 
 rc=0
-if [ $HAVE_SQL = 1 ]; then wait_port sqlserver 1433 || rc=1; fi
+wait_port sqlserver 1433 || rc=1
 wait_port intranet 5080 || rc=1
 if wait_port s3 5000; then
     python3 -c "
