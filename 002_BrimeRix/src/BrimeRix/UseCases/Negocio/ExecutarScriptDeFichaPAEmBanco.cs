@@ -46,25 +46,12 @@ namespace BrimeRix.UseCases.Negocio
 
             try
             {
-                if (input.NumerosFichasPAs == null || input.NumerosFichasPAs.Count == 0)
-                {
-                    return ResultadoOperacao<Output>.Falha("Informe o número das Fichas ou PAs");
-                }
-
                 var dbContext = parametros.DbContext;
                 var banco = dbContext.Bancos.FirstOrDefault(b => b.Nome == input.NomeBanco && (b.Excluido == null || b.Excluido == 0));
 
                 if (banco == null)
                 {
                     return ResultadoOperacao<Output>.Falha($"Banco {input.NomeBanco} não encontrado");
-                }
-
-                // A nova versao seria recusada por AlterarBanco: recusa antes de restaurar e rodar os scripts
-                if ((banco.BloquearAlteracoes ?? 0) != 0
-                    || (banco.BloqueadoPorId != null && banco.BloqueadoPorId != input.OidUsuarioLogado))
-                {
-                    return ResultadoOperacao<Output>.Falha($"O banco {banco.Nome} não pode ser alterado",
-                        AlterarBanco.CODIGO_ERRO_BANCO_NAO_PODE_SER_ALTERADO);
                 }
 
                 var scripts = new List<string>();
