@@ -38,7 +38,7 @@ if ! command -v moto_server > /dev/null; then
 fi
 
 SQL_DLL=$(ls stubs/SqlServer/bin/Release/net*/SqlServer.dll | head -1)
-start sqlserver dotnet "$SQL_DLL" --data .stubs/sqlserver 1433
+start sqlserver dotnet "$SQL_DLL" --data .stubs/sqlserver --sa-password "$DB_PASSWORD" 1433
 INTRANET_DLL=$(ls stubs/Intranet/bin/Release/net*/Intranet.dll | head -1)
 start intranet dotnet "$INTRANET_DLL" --port 5080 --usuarios stubs/Intranet/usuarios.json \
     --scripts stubs/Intranet/scripts --db-host 127.0.0.1 --db-user sa --db-password "$DB_PASSWORD"

@@ -1,5 +1,5 @@
 // A stand-in for SQL Server for this project's runs and tests, not a database server: a TDS 7.4 listener on 127.0.0.1 that answers what this project sends, on SQLite files.
-// Start: dotnet run --project stubs/SqlServer -- --data <folder> <port> [<port>...]
+// Start: dotnet run --project stubs/SqlServer -- --data <folder> --sa-password <password> <port> [<port>...]
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
@@ -10,6 +10,8 @@ namespace SqlServerStandIn;
 static class Program
 {
     public static bool Verbose = Environment.GetEnvironmentVariable("SQLSTUB_VERBOSE") == "1";
+    /// <summary>The one login's password: sa logs in with it, anything else is refused.</summary>
+    public static string SaPassword;
 
     static int Main(string[] args)
     {
@@ -18,12 +20,13 @@ static class Program
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+            else if (args[i] == "--sa-password" && i + 1 < args.Length) SaPassword = args[++i];
             else if (int.TryParse(args[i], out var p)) ports.Add(p);
             else { data = null; ports.Clear(); break; }
         }
-        if (data == null || ports.Count == 0)
+        if (data == null || SaPassword == null || ports.Count == 0)
         {
-            Console.Error.WriteLine("usage: SqlServer --data <folder> <port> [<port>...]");
+            Console.Error.WriteLine("usage: SqlServer --data <folder> --sa-password <password> <port> [<port>...]");
             return 2;
         }
         SQLitePCL.Batteries_V2.Init();

@@ -455,6 +455,16 @@ public sealed partial class Session
         Host = Str(36); User = Str(40); App = Str(48);
         var db = Str(68);
         if (db == "") db = "master";
+        // LOGIN7 sends the password with each byte's nibbles swapped and XORed with 0xA5
+        r.Pos = 44; int pwOff = r.U16(), pwLen = r.U16(); r.Pos = pwOff;
+        var pw = r.Bytes(pwLen * 2).Select(x => (byte)(((x ^ 0xA5) << 4 | (x ^ 0xA5) >> 4) & 0xFF)).ToArray();
+        if (!string.Equals(User, "sa", StringComparison.OrdinalIgnoreCase) || Encoding.Unicode.GetString(pw) != Program.SaPassword)
+        {
+            Out.Message(18456, 14, $"Login failed for user '{User}'.");
+            Out.Done(0xFD, 2, 0, 0);
+            io.Send(0x04, Out.ToArray());
+            return false;
+        }
         try
         {
             var info = Catalog.Find(db);

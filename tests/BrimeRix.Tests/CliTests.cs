@@ -59,6 +59,29 @@ public class CliTests
     }
 
     [Fact]
+    public void Sem_conexao_local_nem_login_salvos_diz_o_comando_a_executar_antes()
+    {
+        var anterior = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        var pasta = Ambiente.UsarPastaDeUsuarioNova();
+        try
+        {
+            var (codigoSnapshot, saidaSnapshot) = Ambiente.Executar("criarSnapshot", "-nomeBanco", "x");
+            var (codigoListar, saidaListar) = Ambiente.Executar("listarBancos");
+
+            Assert.Equal(CodigosErro.DADOS_CONEXAO_LOCAL_NAO_ENCONTRADOS, codigoSnapshot);
+            Assert.Contains("configurarConexaoLocal", saidaSnapshot);
+            Assert.Equal(CodigosErro.LOGIN_NAO_REALIZADO, codigoListar);
+            Assert.Contains("loginIntranet", saidaListar);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", anterior);
+            Environment.SetEnvironmentVariable("HOME", anterior);
+            Directory.Delete(pasta, true);
+        }
+    }
+
+    [Fact]
     public void Booleano_presente_e_true_e_ausente_e_false()
     {
         var comando = CLI.CLI.ObterComandoDecodificado(new[] { "restaurar", "-excluirBak", "-nomeLocal", "x" });

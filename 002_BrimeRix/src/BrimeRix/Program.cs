@@ -23,6 +23,16 @@ public class Program
 
             return _Executar(comando.Nome, comando.Parametros);
         }
+        catch (ObterDadosConexaoLocalParaCLI.DadosConexaoLocalNaoEncontrados)
+        {
+            Console.WriteLine("Conexão local não configurada: execute configurarConexaoLocal antes.");
+            return CodigosErro.DADOS_CONEXAO_LOCAL_NAO_ENCONTRADOS;
+        }
+        catch (ObterDadosDeAcessoBancoBrimeRixParaCLI.DadosDeAcessoNaoEncontradosException)
+        {
+            Console.WriteLine("Login não realizado: execute loginIntranet antes.");
+            return CodigosErro.LOGIN_NAO_REALIZADO;
+        }
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);

@@ -1,12 +1,9 @@
-using BrimeRix.DB;
-using BrimeRix.Utils;
-
 namespace BrimeRix.UseCases.DataLog
 {
     /// <summary>
-    /// Registra uma linha na tabela LogData do catalogo
+    /// Entrada e saida de ILogData
     /// </summary>
-    public class LogData : ILogData
+    public class LogData
     {
         public class Input
         {
@@ -16,26 +13,6 @@ namespace BrimeRix.UseCases.DataLog
 
         public class Output
         {
-        }
-
-        public ResultadoOperacao<Output> _(Input input, BrimeRixDBContext dbContext, DadosConexao dadosConexao)
-        {
-            try
-            {
-                dbContext.LogDatas.Add(new DB.Models.LogData
-                {
-                    CriadoEm = DateTime.Now,
-                    UsuarioId = input.OidUsuario,
-                    Mensagem = input.Mensagem
-                });
-                dbContext.SaveChanges();
-
-                return ResultadoOperacao<Output>.Sucesso(new Output());
-            }
-            catch (Exception ex)
-            {
-                return ResultadoOperacao<Output>.Falha("Falha ao registrar o log: " + ex.Message);
-            }
         }
     }
 }
