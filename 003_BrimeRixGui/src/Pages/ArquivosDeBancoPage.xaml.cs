@@ -45,7 +45,6 @@ namespace BrimeRixGui.Pages
             // Files without a change description open nothing.
             if (string.IsNullOrEmpty(arquivo?.Alteracao))
             {
-                MessageBox.Show("Este arquivo não tem descrição da alteração.");
                 return;
             }
 

@@ -19,7 +19,8 @@ namespace BrimeRixGui.Windows
         {
             InitializeComponent();
 
-            Title = page.Title;
+            // Window.Title refuses null: a page without a title leaves the window's title as it is
+            Title = page.Title ?? Title;
             Content = page;
 
             if (tamanho == TamanhoDaJanela.TAMANHO_CUSTOMIZADO)
