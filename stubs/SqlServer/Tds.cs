@@ -458,15 +458,10 @@ public sealed partial class Session
         // LOGIN7 sends the password with each byte's nibbles swapped and XORed with 0xA5
         r.Pos = 44; int pwOff = r.U16(), pwLen = r.U16(); r.Pos = pwOff;
         var pw = r.Bytes(pwLen * 2).Select(x => (byte)(((x ^ 0xA5) << 4 | (x ^ 0xA5) >> 4) & 0xFF)).ToArray();
-        if (!string.Equals(User, "sa", StringComparison.OrdinalIgnoreCase) || Encoding.Unicode.GetString(pw) != Program.SaPassword)
-        {
-            Out.Message(18456, 14, $"Login failed for user '{User}'.");
-            Out.Done(0xFD, 2, 0, 0);
-            io.Send(0x04, Out.ToArray());
-            return false;
-        }
         try
         {
+            if (!string.Equals(User, "sa", StringComparison.OrdinalIgnoreCase) || Encoding.Unicode.GetString(pw) != Program.SaPassword)
+                throw new SqlErr(18456, $"Login failed for user '{User}'.", 14);
             var info = Catalog.Find(db);
             if (info == null || info.State != "ONLINE") throw new SqlErr(4060, $"Cannot open database \"{db}\" requested by the login. The login failed.", 11);
             CheckSingleUser(info);
@@ -474,7 +469,7 @@ public sealed partial class Session
         }
         catch (SqlErr e)
         {
-            Out.Message(e.Number, e.Class, e.Message);
+            if (e.Number != 18456) Out.Message(e.Number, e.Class, e.Message);
             Out.Message(18456, 14, $"Login failed for user '{User}'.");
             Out.Done(0xFD, 2, 0, 0);
             io.Send(0x04, Out.ToArray());

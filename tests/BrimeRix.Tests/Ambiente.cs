@@ -57,6 +57,25 @@ public static class Ambiente
         return pasta;
     }
 
+    /// <summary>
+    /// Runs the test in a new empty user folder (nothing saved), then puts the run's folder back.
+    /// </summary>
+    public static void EmPastaDeUsuarioNova(Action<string> teste)
+    {
+        var (xdg, home) = (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), Environment.GetEnvironmentVariable("HOME"));
+        var pasta = UsarPastaDeUsuarioNova();
+        try
+        {
+            teste(pasta);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdg);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Directory.Delete(pasta, true);
+        }
+    }
+
     public static string NomeUnico(string prefixo) => $"{prefixo}{Sufixo}{Interlocked.Increment(ref contador)}";
 
     /// <summary>

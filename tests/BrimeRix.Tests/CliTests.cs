@@ -61,9 +61,7 @@ public class CliTests
     [Fact]
     public void Sem_conexao_local_nem_login_salvos_diz_o_comando_a_executar_antes()
     {
-        var anterior = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        var pasta = Ambiente.UsarPastaDeUsuarioNova();
-        try
+        Ambiente.EmPastaDeUsuarioNova(_ =>
         {
             var (codigoSnapshot, saidaSnapshot) = Ambiente.Executar("criarSnapshot", "-nomeBanco", "x");
             var (codigoListar, saidaListar) = Ambiente.Executar("listarBancos");
@@ -72,13 +70,7 @@ public class CliTests
             Assert.Contains("configurarConexaoLocal", saidaSnapshot);
             Assert.Equal(CodigosErro.LOGIN_NAO_REALIZADO, codigoListar);
             Assert.Contains("loginIntranet", saidaListar);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", anterior);
-            Environment.SetEnvironmentVariable("HOME", anterior);
-            Directory.Delete(pasta, true);
-        }
+        });
     }
 
     [Fact]

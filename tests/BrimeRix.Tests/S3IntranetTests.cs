@@ -17,9 +17,7 @@ public class S3IntranetTests
     [Fact]
     public void LoginIntranet_salva_login_token_acesso_ao_catalogo_e_drive()
     {
-        var anterior = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        var pasta = Ambiente.UsarPastaDeUsuarioNova();
-        try
+        Ambiente.EmPastaDeUsuarioNova(_ =>
         {
             var (codigo, _) = Ambiente.Executar("loginIntranet", "-usuario", "bruno", "-senha", "bruno123", "-drive", "d");
 
@@ -31,33 +29,19 @@ public class S3IntranetTests
             Assert.Equal(Ambiente.Host, acesso.Host);
             Assert.Equal(Ambiente.Usuario, acesso.Usuario);
             Assert.Equal(Environment.GetEnvironmentVariable("BRIMERIX_DB_NAME"), acesso.Banco);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", anterior);
-            Environment.SetEnvironmentVariable("HOME", anterior);
-            Directory.Delete(pasta, true);
-        }
+        });
     }
 
     [Fact]
     public void LoginIntranet_com_senha_errada_nao_salva_nada()
     {
-        var anterior = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        var pasta = Ambiente.UsarPastaDeUsuarioNova();
-        try
+        Ambiente.EmPastaDeUsuarioNova(pasta =>
         {
             var (codigo, _) = Ambiente.Executar("loginIntranet", "-usuario", "ana", "-senha", "errada", "-drive", "c");
 
             Assert.Equal(0, codigo);
             Assert.False(Directory.Exists(Path.Combine(pasta, "BrimeRix")));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", anterior);
-            Environment.SetEnvironmentVariable("HOME", anterior);
-            Directory.Delete(pasta, true);
-        }
+        });
     }
 
     private static string EnviarArquivo(int tamanho)
