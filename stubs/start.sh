@@ -7,6 +7,7 @@ cd "$(dirname "$0")/.."
 mkdir -p .stubs .stubs/sqlserver
 
 DB_PASSWORD='BrimeRix#1'
+DB_NAME=$(. stubs/env.sh; echo "$BRIMERIX_DB_NAME")
 
 alive() { [ -f ".stubs/$1.pid" ] && kill -0 "$(cat ".stubs/$1.pid")" 2>/dev/null; }
 
@@ -41,7 +42,7 @@ SQL_DLL=$(ls stubs/SqlServer/bin/Release/net*/SqlServer.dll | head -1)
 start sqlserver dotnet "$SQL_DLL" --data .stubs/sqlserver --sa-password "$DB_PASSWORD" 1433
 INTRANET_DLL=$(ls stubs/Intranet/bin/Release/net*/Intranet.dll | head -1)
 start intranet dotnet "$INTRANET_DLL" --port 5080 --usuarios stubs/Intranet/usuarios.json \
-    --scripts stubs/Intranet/scripts --db-host 127.0.0.1 --db-user sa --db-password "$DB_PASSWORD"
+    --scripts stubs/Intranet/scripts --db-host 127.0.0.1 --db-name "$DB_NAME" --db-user sa --db-password "$DB_PASSWORD"
 start s3 moto_server -H 127.0.0.1 -p 5000
 
 rc=0

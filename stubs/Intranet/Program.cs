@@ -1,9 +1,11 @@
 // Stand-in: plain stand-in for the company intranet that the BrimeRix CLI logs into.
 // HTTP on 127.0.0.1: POST /api/login, GET /api/brimerix/dados-acesso, GET /api/fichapa/{numero}/script.
 // Data files: usuarios.json (users: usuario, senha, oid, nome) and scripts/<numero>.sql (served as is).
+// On a valid login the user goes into the catalog's Usuario table (Oid, Nome), as the intranet's users stand there.
 // Usage: dotnet run --project stubs/Intranet -- [--port 5080] [--usuarios file] [--scripts folder]
-//        [--db-host 127.0.0.1] [--db-user sa] [--db-password pw]
+//        [--db-host 127.0.0.1] [--db-name BrimeRix] [--db-user sa] [--db-password pw]
 using System.Collections.Concurrent;
+using System.Data.SqlClient;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,6 +18,7 @@ var opts = new Dictionary<string, string>
     ["--usuarios"] = "stubs/Intranet/usuarios.json",
     ["--scripts"] = "stubs/Intranet/scripts",
     ["--db-host"] = "127.0.0.1",
+    ["--db-name"] = "BrimeRix",
     ["--db-user"] = "sa",
     ["--db-password"] = "",
 };
@@ -61,6 +64,7 @@ void Handle(HttpListenerContext ctx)
         }
         var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24)).ToLowerInvariant();
         tokens[token] = u;
+        GuardarNoCatalogo(u);
         Send(ctx, 200, new { token, u.oid });
         return;
     }
@@ -96,6 +100,30 @@ void Handle(HttpListenerContext ctx)
         return;
     }
     SendText(ctx, 200, File.ReadAllText(file), "text/plain; charset=utf-8");
+}
+
+void GuardarNoCatalogo(Usuario u)
+{
+    var conexao = new SqlConnectionStringBuilder
+    {
+        DataSource = opts["--db-host"], InitialCatalog = opts["--db-name"],
+        UserID = opts["--db-user"], Password = opts["--db-password"],
+    };
+    try
+    {
+        using var connection = new SqlConnection(conexao.ConnectionString);
+        connection.Open();
+        using var command = new SqlCommand(
+            "if exists (select 1 from Usuario where Oid = @oid) update Usuario set Nome = @nome where Oid = @oid " +
+            "else insert into Usuario (Oid, Nome) values (@oid, @nome)", connection);
+        command.Parameters.AddWithValue("@oid", u.oid);
+        command.Parameters.AddWithValue("@nome", u.nome);
+        command.ExecuteNonQuery();
+    }
+    catch (SqlException ex)
+    {
+        Console.WriteLine($"{u.usuario} not written to the catalog's Usuario table ({opts["--db-name"]}): {ex.Message}");
+    }
 }
 
 void Send(HttpListenerContext ctx, int status, object body) =>
