@@ -317,7 +317,11 @@ public sealed partial class Session
                 var def = TableSql("x", item, ctx);
                 def = def[(def.IndexOf('(') + 1)..^1];
                 if (Regex.IsMatch(def, @"\bNOT NULL\b", RegexOptions.IgnoreCase) && !Regex.IsMatch(def, @"\bDEFAULT\b", RegexOptions.IgnoreCase))
+                {
+                    if (RawQuery($"SELECT 1 FROM \"{table}\" LIMIT 1", null).Rows.Count > 0)
+                        throw new SqlErr(4901, $"ALTER TABLE only allows columns to be added that can contain nulls, or have a DEFAULT definition specified. Column cannot be added to non-empty table '{table}' because it does not satisfy these conditions.");
                     def = Regex.Replace(def, @"\bNOT NULL\b", "", RegexOptions.IgnoreCase);
+                }
                 RawExec($"ALTER TABLE \"{table}\" ADD COLUMN {def}");
             }
         }

@@ -1,7 +1,10 @@
 using Amazon.S3.Model;
 using BrimeRix.CLI;
 using BrimeRix.S3;
+using BrimeRix.DB;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
 namespace BrimeRix.Tests;
@@ -26,6 +29,34 @@ public class CatalogoTests
         db.Usuarios.Take(1).ToList();
         db.UltimosCodigosBanco.Take(1).ToList();
         db.LogDatas.Take(1).ToList();
+    }
+
+    [Fact]
+    public void Migracoes_aplicadas_a_um_catalogo_antigo_com_versoes_mantem_as_versoes()
+    {
+        var nome = Ambiente.NomeUnico("catalogo_");
+        Ambiente.ExecutarSql("master", $"create database [{nome}]");
+        using var db = new ObterDBContext()._(() => new ObterDBContext.DadosDeAcesso { Host = Ambiente.Host, Banco = nome, Usuario = Ambiente.Usuario, Senha = Ambiente.Senha });
+        var migrador = db.GetService<IMigrator>();
+        migrador.Migrate("20230512143338_Criar_Coluna_CriadoPor_Tabela_Banco");
+        Ambiente.ExecutarSql(nome, "insert into Banco (Codigo, Nome) values ('T1', 'antigo'); insert into ArquivoBanco (BancoId, NomeArquivo) values (1, 'antigo.zip')");
+
+        migrador.Migrate();
+
+        Assert.Empty(db.Database.GetPendingMigrations());
+        Assert.Equal(0, db.ArquivosBancos.Single().Ordem);
+    }
+
+    [Fact]
+    public void TransactionContext_depois_de_um_rollback_abre_uma_nova_transacao()
+    {
+        using var db = Ambiente.Catalogo();
+        var transacoes = new DB.TransactionContext.TransactionContext();
+        transacoes.BeginTransaction(db);
+        transacoes.Rollback();
+
+        transacoes.BeginTransaction(db);
+        transacoes.Commit();
     }
 
     [Fact]
@@ -60,12 +91,17 @@ public class CatalogoTests
     }
 
     [Fact]
-    public void ObterDadosBanco_sem_codigo_nome_ou_codigo_externo_e_parametro_invalido()
+    public void ObterDadosBanco_sem_codigo_nome_ou_codigo_externo_e_parametro_invalido_e_sem_banco_nao_encontrado()
     {
         var (codigo, saida) = Ambiente.Executar("obterDadosBanco");
 
         Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
         Assert.Contains("Informe o codigo, nome do banco ou codigo externo do banco", saida);
+
+        (codigo, saida) = Ambiente.Executar("obterDadosBanco", "-codigo", Ambiente.NomeUnico("Z"));
+
+        Assert.Equal(CodigosErro.BANCO_NAO_ENCONTRADO, codigo);
+        Assert.Contains("Banco não encontrado", saida);
     }
 
     [Fact]

@@ -47,6 +47,12 @@ public class CliTests
         Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
         Assert.Contains("Parâmetros obrigatórios não informados:", saida);
         Assert.Contains("descricaoAlteracao", saida);
+
+        // A flag given last, without its value
+        (codigo, saida) = Ambiente.Executar("alterarBanco", "-descricaoAlteracao", "x", "-nomeBanco");
+
+        Assert.Equal(CodigosErro.PARAMETROS_INVALIDOS, codigo);
+        Assert.Contains("nomeBanco", saida.Substring(saida.IndexOf("Parâmetros obrigatórios não informados:")));
     }
 
     [Fact]

@@ -19,12 +19,16 @@ namespace ElleLia
                 // clones run at the same time.
                 var tempBakFile = rootFolder + source_database + "_" + new GenerateRandomString().Execute(10) + ".bak";
 
-                DoBackup.Execute(host, port, source_database, user, password, tempBakFile, measureExecutionTime: false);
-                DoRestore.Execute(host, port, destination_database, user, password, tempBakFile, measureExecutionTime: false);
-
-                // Runs only if both backup and restore succeed; on an exception the temporary file
-                // stays on disk.
-                File.Delete(tempBakFile);
+                try
+                {
+                    DoBackup.Execute(host, port, source_database, user, password, tempBakFile, measureExecutionTime: false);
+                    DoRestore.Execute(host, port, destination_database, user, password, tempBakFile, measureExecutionTime: false);
+                }
+                finally
+                {
+                    // Runs whether backup and restore succeed or throw.
+                    File.Delete(tempBakFile);
+                }
             });
 
             Logger.debug("Tempo de execucao do clone: " + new GetHumanReadableTime().Execute(executionTime));

@@ -11,10 +11,10 @@ namespace ElleLia
             var request = (FtpWebRequest)WebRequest.Create("ftp://download.example/databases/" + databaseCode + ".zip");
             request.Method = WebRequestMethods.Ftp.DownloadFile;
 
-            var response = (FtpWebResponse)request.GetResponse();
-            var responseStream = response.GetResponseStream();
+            using var response = (FtpWebResponse)request.GetResponse();
+            using var responseStream = response.GetResponseStream();
 
-            var reader = new StreamReader(responseStream);
+            using var reader = new StreamReader(responseStream);
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Data.SqlClient;
+
 namespace ElleLia
 {
     public class GetConnectionString
@@ -10,8 +12,14 @@ namespace ElleLia
 
         public static string Execute(string host, string port, string user, string password, string database = "master")
         {
-            return
-                $"data source = {_GetServerAddress(host, port)}; Initial Catalog = {database}; User ID = {user}; Password = {password}; connection timeout = 60";
+            return new SqlConnectionStringBuilder
+            {
+                DataSource = _GetServerAddress(host, port),
+                InitialCatalog = database,
+                UserID = user,
+                Password = password,
+                ConnectTimeout = 60
+            }.ConnectionString;
         }
 
         /// <summary>

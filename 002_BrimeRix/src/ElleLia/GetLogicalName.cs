@@ -32,7 +32,7 @@ namespace ElleLia
                 "master"
             );
 
-            // The table has to match the columns RESTORE FILELISTONLY returns; version 2012 and
+            // The table has to match the columns RESTORE FILELISTONLY returns; version 2016 and
             // later add SnapshotUrl.
             var sqlServer2012Column = SqlServerVersion.AboveOrEqual2012(dbData) ? ",[SnapshotUrl]varchar(128)" : "";
             var type = logicalNameType == LogicalNameType.DATA ? "D" : "L";

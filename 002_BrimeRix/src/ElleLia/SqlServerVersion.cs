@@ -27,7 +27,7 @@ namespace ElleLia
                     throw new CannotDetermineSqlServerVersionException();
                 }
                 
-                return int.Parse(match.Groups[1].Value) >= 2012;
+                return int.Parse(match.Groups[1].Value) >= 2016;
                 
             }
         }

@@ -394,9 +394,9 @@ public class CLI
 
             if (indiceDoValor != -1 && parametro.Tipo == TipoParametro.BOOLEANO) return true;
 
-            if (indiceDoValor == -1) return null;
+            // A flag given as the last argument has no value, as if it were missing.
+            if (indiceDoValor == -1 || indiceDoValor + 1 == args.Length) return null;
 
-            // A flag given as the last argument has no value and throws IndexOutOfRangeException.
             var valor = args[indiceDoValor + 1];
 
             if (parametro.Tipo == TipoParametro.STRING || parametro.Tipo == TipoParametro.LISTA)

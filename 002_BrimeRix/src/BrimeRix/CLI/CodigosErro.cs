@@ -14,6 +14,6 @@ namespace BrimeRix.CLI
         public const int FALHA_AO_EXCLUIR_BANCO = 8;
         public const int FALHA_AO_SALVAR_BANCO = 21;
         public const int FALTA_CODIGO_OU_NOME_BANCO = 9;
-        public const int BANCO_NAO_ENCONTRADO = 8;
+        public const int BANCO_NAO_ENCONTRADO = 10;
     }
 }

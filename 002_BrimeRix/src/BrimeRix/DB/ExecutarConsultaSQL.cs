@@ -22,7 +22,8 @@ namespace BrimeRix.DB
             // An empty or null connection string fails early here, before SqlConnection is built.
             if (string.IsNullOrEmpty(connectionString)) { throw new Exception("String de conexao nao encontrada no dbcontext"); }
 
-            using (SqlCommand cmd = new SqlCommand(query, new SqlConnection(connectionString)))
+            using (SqlConnection conexao = new SqlConnection(connectionString))
+            using (SqlCommand cmd = new SqlCommand(query, conexao))
             {
                 cmd.Connection.Open();
                 DataTable dt = new DataTable();
@@ -66,7 +67,8 @@ namespace BrimeRix.DB
             List<Dictionary<string, string>> result = new List<Dictionary<string, string>>();
 
             string connectionString = ObterStringConexao._ (dadosConexao);
-            using (SqlCommand cmd = new SqlCommand(query, new SqlConnection(connectionString)))
+            using (SqlConnection conexao = new SqlConnection(connectionString))
+            using (SqlCommand cmd = new SqlCommand(query, conexao))
             {
                 cmd.Connection.Open();
                 DataTable dt = new DataTable();

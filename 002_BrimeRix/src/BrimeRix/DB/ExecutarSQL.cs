@@ -47,7 +47,8 @@ namespace BrimeRix.DB
             List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
 
             string connectionString = ObterStringConexao._(dadosConexao);
-            using (SqlCommand cmd = new SqlCommand(query, new SqlConnection(connectionString)))
+            using (SqlConnection conexao = new SqlConnection(connectionString))
+            using (SqlCommand cmd = new SqlCommand(query, conexao))
             {
                 cmd.Connection.Open();
                 DataTable dt = new DataTable();

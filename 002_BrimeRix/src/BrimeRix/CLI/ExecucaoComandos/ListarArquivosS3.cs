@@ -20,7 +20,7 @@ namespace BrimeRix.CLI.ExecucaoComandos
                 throw new Exception("Erro ao listar arquivos S3: " + ret.Erro.Mensagem);
             }
 
-            List<UseCases.S3.ListarArquivosS3.registro> registros = ret.Resultado.Arquivos;
+            List<UseCases.S3.ListarArquivosS3.registro> registros = ret.Resultado.Arquivos.Where(r => !somenteZip || r.NomeArquivo.EndsWith(".zip")).ToList();
             foreach (var registro in registros)
             {
                 Console.WriteLine(registro.NomeArquivo + " - " + registro.DataCriacao + " - " + registro.Tamanho + " bytes");
@@ -35,7 +35,7 @@ namespace BrimeRix.CLI.ExecucaoComandos
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(registros, Newtonsoft.Json.Formatting.Indented);
 
             // Cria um caminho para o arquivo temporário no diretório temporário do sistema
-            string filePath = Path.GetTempFileName() + ".json";
+            string filePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".json");
 
             // Salva o JSON em um arquivo
             File.WriteAllText(filePath, json);

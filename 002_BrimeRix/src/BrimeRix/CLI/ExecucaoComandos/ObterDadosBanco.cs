@@ -21,7 +21,13 @@ namespace BrimeRix.CLI.ExecucaoComandos
                 NomeBanco = nome,
                 CodigoExterno = codigoExterno,
             }).RBang().Bancos
-            .First();
+            .FirstOrDefault();
+
+            if (banco == null)
+            {
+                Console.WriteLine("Banco não encontrado");
+                return CodigosErro.BANCO_NAO_ENCONTRADO;
+            }
 
             Console.WriteLine(JsonConvert.SerializeObject(banco, Formatting.Indented));
             return 0;

@@ -27,6 +27,8 @@ namespace BrimeRix.CLI.ExecucaoComandos
             restauraBanco.OnArquivoBakExcluido += (nomeArquivo) => Console.WriteLine("Arquivo " + nomeArquivo + " excluido");
 
             var codigo = _ResolverCodigoBanco(codigoBanco, nome);
+            var dadosConexaoLocal = ObterDadosConexaoLocalParaCLI._();
+            using var dbContext = new ObterDBContext()._(ObterDadosDeAcessoBancoBrimeRixParaCLI._);
 
             var ret = restauraBanco._(
             new RestaurarBanco.Input
@@ -36,8 +38,8 @@ namespace BrimeRix.CLI.ExecucaoComandos
                 ExcluirBakAposRestauracao = excluirBakAposRestauracao,
                 NaoExtrairSeArquivoBakExistir = naoExtrairSeArquivoBakExistir,
             },
-            ObterDadosConexaoLocalParaCLI._(),
-            new ObterDBContext()._(ObterDadosDeAcessoBancoBrimeRixParaCLI._),
+            dadosConexaoLocal,
+            dbContext,
             new BaixarArquivoS3(),
             new ExtrairBackup());
 
@@ -57,7 +59,8 @@ namespace BrimeRix.CLI.ExecucaoComandos
             if (!string.IsNullOrEmpty(codigoInformado))
                 return codigoInformado;
 
-            var ret = new BuscarBancos()._(new ObterDBContext()._(ObterDadosDeAcessoBancoBrimeRixParaCLI._), new BuscarBancos.Input
+            using var dbContext = new ObterDBContext()._(ObterDadosDeAcessoBancoBrimeRixParaCLI._);
+            var ret = new BuscarBancos()._(dbContext, new BuscarBancos.Input
             {
                 NomeBanco = nomeInformado,
             }).RBang();

@@ -32,7 +32,9 @@ public class TransactionContext : ITransactionContext
             throw new TransactionContextRolledbackException();
         }
 
-        // Only depth zero opens a real database transaction; inner levels share it.
+        // Only depth zero opens a real database transaction, after releasing the previous one; inner
+        // levels share it.
+        if (state == 0) transaction?.Dispose();
         transaction = state == 0 ? dBContext.Database.BeginTransaction() : transaction;
         stack = stack.Push(state + 1);
     }
@@ -50,8 +52,15 @@ public class TransactionContext : ITransactionContext
 
     public void Rollback()
     {
-        // Rolling back twice, or before any Begin, does nothing.
-        if (rolledback || transaction == null)
+        // Rolling back before any Begin, or past the outermost level, does nothing. Each Rollback
+        // leaves one level; only the first rolls the database transaction back.
+        if (transaction == null || stack.IsEmpty)
+        {
+            return;
+        }
+
+        stack = stack.Pop();
+        if (rolledback)
         {
             return;
         }
