@@ -33,9 +33,9 @@ public partial class BancosPage : Page
     /// Reloads the grid from the database. The search text may start with '#' to match a name
     /// exactly or '@' to match a code exactly; otherwise it matches code and name approximately.
     /// When pesquisando is true the call comes from a background task, so the text box is left
-    /// untouched.
+    /// untouched; a search cancelled meanwhile leaves the grid as it is.
     /// </summary>
-    public void AtualizarListaBancos(string? codigoOuNomeInformado = null, bool pesquisando = false)
+    public void AtualizarListaBancos(string? codigoOuNomeInformado = null, bool pesquisando = false, CancellationToken cancelamento = default)
     {
         // An empty string is treated like null, so a blank search lists every bank.
         var codigoNome = string.IsNullOrEmpty(codigoOuNomeInformado) ? null : codigoOuNomeInformado;
@@ -69,6 +69,8 @@ public partial class BancosPage : Page
             // filled.
             Dispatcher.Invoke(() =>
             {
+                if (cancelamento.IsCancellationRequested) return;
+
                 // Clearing the source first makes the grid rebuild its rows, even when the new
                 // list holds the same items.
                 dgBancos.ItemsSource = null;
@@ -108,8 +110,8 @@ public partial class BancosPage : Page
                         OpacidadeBotaoSalvar = (b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid && !b.BloquearAlteracoes && versaoEhAtual) ? 1f : 0.5f,
                         BotaoEditarHabilitado = (b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid) && versaoEhAtual,
                         OpacidadeBotaoEditar = (b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid) && versaoEhAtual ? 1f : 0.5f,
-                        BotaoExcluirHabilitado = b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid && versaoEhAtual,
-                        OpacidadeBotaoExcluir = (b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid && versaoEhAtual) ? 1f : 0.5f,
+                        BotaoExcluirHabilitado = (b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid) && versaoEhAtual,
+                        OpacidadeBotaoExcluir = (b.DadosBloqueio == null || b.DadosBloqueio?.OidUsuario == UsuarioLogado.Obter().Oid) && versaoEhAtual ? 1f : 0.5f,
                         CodigoExterno = b.CodigoExterno,
                         Tags = b.Tags,
                         BotaoClonarHabilitado = !b.BloquearCopia && versaoEhAtual,
@@ -495,7 +497,7 @@ public partial class BancosPage : Page
 
             // pesquisando is true because this runs off the UI thread, where the search box must
             // not be written.
-            AtualizarListaBancos(filtro, true);
+            AtualizarListaBancos(filtro, true, tokenCancelamento);
         }, pesquisaPorCodigoNomeCancellationTokenSource.Token);
     }
 

@@ -92,8 +92,8 @@ public partial class DetalhesEdicaoBancoPage : Page
             }, dbContext).RBang();
 
             // Split is on commas only, with no trimming of each piece, so "a, b" yields "a" and "
-            // b". A blank box gives null, so clearing the box never calls EditarTags.
-            var tags = !string.IsNullOrEmpty(txtTags.Text.Trim()) ? txtTags.Text.Trim().Split(',') : null;
+            // b". A blank box gives no tags, so clearing the box removes them.
+            var tags = !string.IsNullOrEmpty(txtTags.Text.Trim()) ? txtTags.Text.Trim().Split(',') : new string[0];
 
             // SequenceEqual is order-sensitive: "b,a" against stored "a,b" counts as a change and
             // is saved.

@@ -34,10 +34,14 @@ public partial class ExecucaoScriptFichaPAPage : Page
             return;
         }
 
-        // Entries are split on commas and parsed with int.Parse; a non-numeric entry such as
-        // "12,abc" throws here on the UI thread, before any confirmation is shown. Spaces around
-        // numbers are tolerated by int.Parse.
+        // Entries are split on commas; an empty or non-numeric entry such as "12,abc" is refused
+        // before any confirmation is shown. Spaces around numbers are tolerated by int.Parse.
         var numerosFichasPAsStr = txtNumeroFichaPA.Text.Trim().Split(",").ToList();
+        if (numerosFichasPAsStr.Any(n => !int.TryParse(n, out _)))
+        {
+            MessageBox.Show("Informe somente números separados por vírgula", "Erro", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
         var numerosFichasPAs = numerosFichasPAsStr.Select(int.Parse).ToList();
 
         // The confirmation echoes the parsed numbers, so the user sees exactly what will run.
