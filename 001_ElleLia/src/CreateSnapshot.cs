@@ -27,6 +27,7 @@ namespace ElleLia
             string newDBPathLiteral = newDBPath.Replace("'", "''");
             string newDBPath2Literal = newDBPath2.Replace("'", "''");
             string newLogPathLiteral = newLogPath.Replace("'", "''");
+            string logicalNameDataLiteral = logicalNameData.Replace("'", "''");
 
             var executionTime = new MeasureExecutionTime().Execute(()=> {
                 // Sessions on the source are ended first, and then any on master, before the
@@ -38,14 +39,16 @@ namespace ElleLia
                 string connString = GetConnectionString.Execute(dbData.Host, dbData.Port, dbData.User, dbData.Password);
 
                 // Runs on a connection to master, because the connection string is built without a
-                // database and so defaults to it.
-                executeSql(connString, $@"
+                // database and so defaults to it. A snapshot names the source's data file and has
+                // no log file; it is made only where the attach step below does not run.
+                if (SqlServerVersion.AboveOrEqual2012(dbData))
+                {
+                    executeSql(connString, $@"
                     CREATE DATABASE [{newDBIdentifier}] ON
-                    ( FILENAME = N'{newDBPathLiteral}' , SIZE = 10MB , MAXSIZE = UNLIMITED, FILEGROWTH = 10%),
-                    ( FILENAME = N'{newDBPath2Literal}' , SIZE = 10MB , MAXSIZE = UNLIMITED, FILEGROWTH = 10%),
-                    ( FILENAME = N'{newLogPathLiteral}' , SIZE = 5MB , MAXSIZE = UNLIMITED, FILEGROWTH = 10%)
+                    ( NAME = N'{logicalNameDataLiteral}', FILENAME = N'{newDBPathLiteral}' )
                     AS SNAPSHOT OF [{originalDBIdentifier}];
                     ");
+                }
                 
 
                 // The check is true for a major version of 13 or higher, so this attach step runs

@@ -12,7 +12,8 @@ namespace ElleLia
         /// </summary>
         public static void Execute(string host, string port, string database, string user, string password, string bakFile, bool measureExecutionTime = true)
         {
-            string connString = GetConnectionString.Execute(host, port, user, password, database);
+            // On master, since the target database may not exist yet.
+            string connString = GetConnectionString.Execute(host, port, user, password);
 
             string dirPath = _GetBakFileDirectoryPath(bakFile);
 
@@ -65,7 +66,7 @@ namespace ElleLia
                 // while other sessions use it.
                 KillAllDBSessions.Execute(host, port, database + "1", user, password);
                 sql($@"USE [master]
-                DROP DATABASE [{databaseIdentifier}1] 
+                DROP DATABASE IF EXISTS [{databaseIdentifier}1] 
                     ", connString);
 
                 KillAllDBSessions.Execute(host, port, "master", user, password);
@@ -94,7 +95,8 @@ namespace ElleLia
 
         /// <summary>
         /// Rebuilds the path part by part up to the first part that contains ".bak", keeping a
-        /// leading \\ for share paths. Example: \\srv\share\x.bak\extra gives \\srv\share\x.bak.
+        /// leading \\ for share paths, and returns the folder that holds it. Example:
+        /// \\srv\share\x.bak\extra checks \\srv\share\x.bak and gives \\srv\share.
         /// </summary>
         public static string _GetBakFileDirectoryPath(string bakFile)
         {
@@ -102,8 +104,9 @@ namespace ElleLia
             bool isNetworkPath = bakFile.StartsWith(@"\\");
             string finalPath = "";
 
+            // Each part below adds its own leading backslash, so a share path starts with one here.
             if (isNetworkPath) {
-                finalPath += @"\\";
+                finalPath += @"\";
             }
 
             foreach(var part in pathParts)
@@ -124,7 +127,7 @@ namespace ElleLia
             {
                 throw new Exception($"File {finalPath} not found!");
             }
-            return finalPath;
+            return finalPath.Substring(0, finalPath.LastIndexOf('\\'));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Net;
+using System.IO;
 using System.IO.Compression;
 
 using ElleLia;
@@ -35,6 +36,7 @@ namespace ElleLia
                 // .bak of the same name.
                 archive.Entries[0].ExtractToFile(bakFile, true);
             }
+            File.Delete(tempZipFile);
 
             DoRestore.Execute(host, port, cloneDatabaseName, developUser, developPassword, bakFile);            
         }

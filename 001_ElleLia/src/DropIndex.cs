@@ -19,9 +19,9 @@ namespace ElleLia
 
                 try
                 {
-                    // Both names are bracket-quoted with closing brackets doubled; the table name
-                    // is used without a schema.
-                    SqlCommand cmd = new SqlCommand($"DROP INDEX [{indexName.Replace("]", "]]")}] on [{tableName.Replace("]", "]]")}]", conn);
+                    // The index name is bracket-quoted with closing brackets doubled; the table name
+                    // comes quoted with its schema from ListAllTablesNames.
+                    SqlCommand cmd = new SqlCommand($"DROP INDEX [{indexName.Replace("]", "]]")}] on {tableName}", conn);
                     cmd.ExecuteNonQuery();
                 }
                 catch (Exception ex) 

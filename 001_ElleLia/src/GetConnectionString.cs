@@ -1,3 +1,5 @@
+using System.Data.SqlClient;
+
 namespace ElleLia 
 {
     public class GetConnectionString 
@@ -7,12 +9,17 @@ namespace ElleLia
         }
 
         /// <summary>
-        /// Values are pasted in without escaping, so a ';' in any argument changes the connection
-        /// string.
+        /// The builder quotes each value, so a ';' or '=' in an argument stays inside that value.
         /// </summary>
         public static string Execute(string host, string port, string user, string password, string database = "master") 
         {
-            return $"Data Source={_GetServerAddress(host, port)};Initial Catalog={database};User ID={user}; Password={password}";
+            return new SqlConnectionStringBuilder
+            {
+                DataSource = _GetServerAddress(host, port),
+                InitialCatalog = database,
+                UserID = user,
+                Password = password
+            }.ConnectionString;
         }
 
         public static string _GetServerAddress(string host, string port)

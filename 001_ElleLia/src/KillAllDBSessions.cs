@@ -11,7 +11,7 @@ namespace ElleLia
         /// </summary>
         public static void Execute(string host, string port, string database, string user, string password)
         {
-            string connString = $"Data Source={host}, {port};Initial Catalog=master;User ID={user}; Password={password}";
+            string connString = GetConnectionString.Execute(host, port, user, password);
 
             using (SqlConnection conn = new SqlConnection(connString))
             {

@@ -6,13 +6,13 @@ namespace ElleLia
     public class ListAllTablesNames 
     {
         /// <summary>
-        /// Returns only the bare names from sys.tables, without their schemas.
+        /// Returns each table of sys.tables quoted with its schema, as [schema].[name].
         /// </summary>
         public List<string> Execute(DBConnectionData dbData)
         {
             List<string> result = new List<string>();
             
-            string query = "SELECT name FROM sys.tables ";
+            string query = "SELECT QUOTENAME(SCHEMA_NAME(schema_id)) + '.' + QUOTENAME(name) FROM sys.tables ";
 
             string connString = GetConnectionString.Execute(dbData);
 
