@@ -6,7 +6,6 @@ public class BancoExisteLocalmente
 {
     public void _(string nomeBanco)
     {
-
         // Copies the saved connection with only the database name replaced; the saved data stay
         // unchanged.
         var dadosConexao = ObterDadosConexaoLocalParaCLI._() with { Banco = nomeBanco };
