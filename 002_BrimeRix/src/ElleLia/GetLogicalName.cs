@@ -34,7 +34,7 @@ namespace ElleLia
 
             // The table has to match the columns RESTORE FILELISTONLY returns; version 2016 and
             // later add SnapshotUrl.
-            var sqlServer2012Column = SqlServerVersion.AboveOrEqual2012(dbData) ? ",[SnapshotUrl]varchar(128)" : "";
+            var snapshotUrlColumn = SqlServerVersion.AboveOrEqual2016(dbData) ? ",[SnapshotUrl]varchar(128)" : "";
             var type = logicalNameType == LogicalNameType.DATA ? "D" : "L";
             
             using (var connection = new SqlConnection(connectionString))
@@ -62,7 +62,7 @@ namespace ElleLia
                     [DifferentialBaseGUID]varchar(128), 
                     [IsReadOnly]varchar(128), 
                     [IsPresent]varchar(128), 
-                    [TDEThumbprint]varchar(128) {sqlServer2012Column}
+                    [TDEThumbprint]varchar(128) {snapshotUrlColumn}
                 )
 
                 insert into @Table

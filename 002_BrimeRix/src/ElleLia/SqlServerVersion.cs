@@ -8,7 +8,7 @@ namespace ElleLia
     {
         public class CannotDetermineSqlServerVersionException : Exception {}
         
-        public static Boolean AboveOrEqual2012(DBConnectionData dbData)
+        public static Boolean AboveOrEqual2016(DBConnectionData dbData)
         {
             using (var connection = new SqlConnection(
                 GetConnectionString.Execute(dbData)
