@@ -14,10 +14,9 @@ namespace ElleLia
                 "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S", "T", "U", "V", "W", "X", "Y", "Z",
                 "0", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
 
-            var s = Enumerable.Range(0, length)
+            return Enumerable.Range(0, length)
                 .Select(_ => chars[random.Next(0, chars.Length)])
                 .Aggregate("", (acc, cur) => acc + cur);
-            return s;
         }
     }
 

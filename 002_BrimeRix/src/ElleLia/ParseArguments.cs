@@ -7,7 +7,7 @@ namespace ElleLia
     {
         public static Dictionary<string, string> GetArguments(string[] args)
         {
-            var argumentos = args
+            return args
                 .Select(s => s.Split('=', 2))
                 .Aggregate(new Dictionary<string, string>(), (acc, cur) =>
                 {
@@ -15,7 +15,6 @@ namespace ElleLia
                     acc.Add(cur[0].Replace("--", ""), cur.Length == 1 ? "" : cur[1]);
                     return acc;
                 });
-            return argumentos;
         }
 
         public static string GetAction(string[] args)

@@ -21,18 +21,18 @@ namespace BrimeRix.DB
             // The pattern matches a whole line starting with GO in any case, with anything after
             // it discarded. For example, "go 5" is removed without repetition. Blank batches are
             // dropped.
-            List<string> BatchKeeper = Regex.Split(sql, @"^[ \t]*\bGO\b.*$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(b => !string.IsNullOrEmpty(b.Trim())).ToList();
+            List<string> lotes = Regex.Split(sql, @"^[ \t]*\bGO\b.*$", RegexOptions.Multiline | RegexOptions.IgnoreCase).Where(b => !string.IsNullOrEmpty(b.Trim())).ToList();
 
-            foreach (var Linha in BatchKeeper)
+            foreach (var lote in lotes)
             {
-                using (SqlConnection Con = new SqlConnection(stringConexao))
+                using (SqlConnection conexao = new SqlConnection(stringConexao))
                 {
-                    Con.Open();
-                    SqlCommand Cmd = new SqlCommand(Linha, Con);
+                    conexao.Open();
+                    SqlCommand cmd = new SqlCommand(lote, conexao);
                     // This allows up to 3600 seconds, which is one hour, per batch. A failing
                     // batch throws and stops the run, and earlier batches stay applied.
-                    Cmd.CommandTimeout = 3600;
-                    Cmd.ExecuteNonQuery();
+                    cmd.CommandTimeout = 3600;
+                    cmd.ExecuteNonQuery();
                 }             
             }
         }

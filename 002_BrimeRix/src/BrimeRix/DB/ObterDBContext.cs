@@ -18,15 +18,13 @@ public class ObterDBContext
             Senha = Utils.Env._("BRIMERIX_DB_PASSWORD"),
         };
 
-        var config = dadosDeAcesso;
-
         // The port is fixed at 1433 regardless of the access data.
         var stringConexao = DB.ObterStringConexao.Obter(
-            config.Host,
-            config.Usuario,
-            config.Senha,
+            dadosDeAcesso.Host,
+            dadosDeAcesso.Usuario,
+            dadosDeAcesso.Senha,
             "1433",
-            config.Banco);
+            dadosDeAcesso.Banco);
 
         return new BrimeRixDBContext(new DbContextOptionsBuilder<BrimeRixDBContext>()
                 .UseSqlServer(stringConexao)

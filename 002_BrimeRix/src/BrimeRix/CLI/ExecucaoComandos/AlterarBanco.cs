@@ -54,6 +54,6 @@ public class AlterarBanco
 
         System.Console.WriteLine(
             resultado.Erro.Mensagem);
-        return 21;
+        return CodigosErro.FALHA_AO_SALVAR_BANCO;
     }
 }

@@ -34,20 +34,20 @@ namespace BrimeRix.CLI.ExecucaoComandos
                 }).RBang();
 
                 // Obtem os dados de acesso ao banco de dados disponiveis na intranet
-                var ret2 = new ObterDadosDeAcessoNaIntranet()._(new ObterDadosDeAcessoNaIntranet.Input
+                var retDadosDeAcesso = new ObterDadosDeAcessoNaIntranet()._(new ObterDadosDeAcessoNaIntranet.Input
                 {
                     Token = resultado.Token
                 });
-                ret2.Wait();
+                retDadosDeAcesso.Wait();
 
-                var resultado2 = ret2.Result.RBang();
+                var dadosDeAcesso = retDadosDeAcesso.Result.RBang();
 
                 // Salva os dados de acesso ao banco de dados
                 new SalvarDadosDeAcessoBancoBrimeRix()._(new SalvarDadosDeAcessoBancoBrimeRix.Input
                 {
-                    Host = resultado2.Host,
-                    Login = resultado2.Usuario,
-                    Senha = resultado2.Senha
+                    Host = dadosDeAcesso.Host,
+                    Login = dadosDeAcesso.Usuario,
+                    Senha = dadosDeAcesso.Senha
                 });
 
                 // Salva o drive dos diretorios do brimerix

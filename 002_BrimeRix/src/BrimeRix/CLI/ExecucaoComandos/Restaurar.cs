@@ -2,7 +2,6 @@ using BrimeRix.DB;
 using BrimeRix.UseCases.FS;
 using BrimeRix.UseCases.Negocio;
 using BrimeRix.UseCases.S3;
-using BrimeRix.UseCases.Usuario;
 
 namespace BrimeRix.CLI.ExecucaoComandos
 {
@@ -16,7 +15,6 @@ namespace BrimeRix.CLI.ExecucaoComandos
                 return CodigosErro.FALTA_CODIGO_OU_NOME_BANCO;
             }
 
-            var obter_log = new ObterConfiguracoesDoUsuario();
             var restauraBanco = new RestaurarBanco();
 
             // Events handler

@@ -14,7 +14,6 @@ public class SnapshotEstaEmEstadoRestoring
             NomeBanco = nomeBanco + "_snapshot",
         });
 
-        string? output = ret.RBang().EstaEmEstadoRestoring ? "1" : "0";
-        Console.WriteLine(output);
+        Console.WriteLine(ret.RBang().EstaEmEstadoRestoring ? "1" : "0");
     }
 }

@@ -8,7 +8,6 @@ public class SnapshotExisteLocalmente
     {
         var dados_conexao = ObterDadosConexaoLocalParaCLI._() with { Banco = nomeBanco + "_snapshot" };
 
-        string? output = BancoExiste._(dados_conexao) ? "1" : "0";
-        Console.WriteLine(output);
+        Console.WriteLine(BancoExiste._(dados_conexao) ? "1" : "0");
     }
 }
