@@ -41,7 +41,7 @@ namespace ElleLia
                 // Runs on a connection to master, because the connection string is built without a
                 // database and so defaults to it. A snapshot names the source's data file and has
                 // no log file; it is made only where the attach step below does not run.
-                if (SqlServerVersion.AboveOrEqual2012(dbData))
+                if (SqlServerVersion.AboveOrEqual2016(dbData))
                 {
                     executeSql(connString, $@"
                     CREATE DATABASE [{newDBIdentifier}] ON
@@ -53,7 +53,7 @@ namespace ElleLia
 
                 // The check is true for a major version of 13 or higher, so this attach step runs
                 // only on servers reporting 12 or below.
-                if (SqlServerVersion.AboveOrEqual2012(dbData) == false)
+                if (SqlServerVersion.AboveOrEqual2016(dbData) == false)
                 {
                     executeSql(connString, $"CREATE DATABASE [{newDBIdentifier}] ON ( FILENAME = N'{newDBPathLiteral}' ) , ( FILENAME = N'{newDBPath2Literal}' ) , ( FILENAME = N'{newLogPathLiteral}' ) FOR ATTACH");   
                 }

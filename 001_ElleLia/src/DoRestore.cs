@@ -34,7 +34,7 @@ namespace ElleLia
                 
                 // Attaches the existing 0/1/2 files as the database name plus "1", so the
                 // following steps can rename them before the restore overwrites them.
-                sql($@"USE [master];  
+                executeSql($@"USE [master];  
                 CREATE DATABASE [{databaseIdentifier}1] ON 
                 ( FILENAME = N'{dirPathLiteral}\0.mdf' ), 
                 ( FILENAME = N'{dirPathLiteral}\1.mdf' ), 
@@ -43,7 +43,7 @@ namespace ElleLia
                 
                 // Gives the attached files' logical names the target name and target name plus
                 // "_log", then renames the database to the target name.
-                sql($@"USE [master];  
+                executeSql($@"USE [master];  
                 ALTER DATABASE [{databaseIdentifier}1] MODIFY FILE (NAME = N'{dataLogicalNameLiteral}', NEWNAME = N'{databaseLiteral}'); 
                 ALTER DATABASE [{databaseIdentifier}1] MODIFY FILE (NAME = N'{logLogicalNameLiteral}', NEWNAME = N'{databaseLiteral}_log'); 
                 ALTER DATABASE [{databaseIdentifier}1] MODIFY NAME = [{databaseIdentifier}];", connString);
@@ -65,14 +65,14 @@ namespace ElleLia
                 // Ends sessions on the "1" name before dropping it, since DROP DATABASE fails
                 // while other sessions use it.
                 KillAllDBSessions.Execute(host, port, database + "1", user, password);
-                sql($@"USE [master]
+                executeSql($@"USE [master]
                 DROP DATABASE IF EXISTS [{databaseIdentifier}1] 
                     ", connString);
 
                 KillAllDBSessions.Execute(host, port, "master", user, password);
                 // Runs on a connection to master, because the restore script first drops the
                 // target database.
-                sql(restoreDBScript, GetConnectionString.Execute(host, port, user, password));
+                executeSql(restoreDBScript, GetConnectionString.Execute(host, port, user, password));
 
                 })
             ;
@@ -80,7 +80,7 @@ namespace ElleLia
             if (measureExecutionTime)
                 Logger.debug($"Restoring database {database} from file '{bakFile}' took {new GetHumanReadableTime().Execute(executionTime)}");
 
-            void sql(string script, string connectionString)
+            void executeSql(string script, string connectionString)
             {
                 using (SqlConnection conn = new SqlConnection(connectionString))
                 {

@@ -23,11 +23,11 @@ namespace ElleLia
             string developUser = "developer";
             string developPassword = "<password>";
             
-            string archieveName = $"{ftpFile}.zip";
+            string archiveUrl = $"{ftpFile}.zip";
 
             using (WebClient client = new WebClient())
             {
-                client.DownloadFile(archieveName, tempZipFile);
+                client.DownloadFile(archiveUrl, tempZipFile);
             }
 
             using (ZipArchive archive = ZipFile.OpenRead(tempZipFile))

@@ -24,7 +24,7 @@ namespace ElleLia
                     SqlCommand cmd = new SqlCommand($"DROP INDEX [{indexName.Replace("]", "]]")}] on {tableName}", conn);
                     cmd.ExecuteNonQuery();
                 }
-                catch (Exception ex) 
+                catch (Exception) 
                 {
                     // Ignore!
                 }

@@ -20,7 +20,7 @@ namespace ElleLia
                 // session_id is converted to varchar(5) and joined into one kill batch of up to
                 // 8000 characters. When the database has no matching sessions, @kill stays empty
                 // and EXEC runs nothing.
-                string restoreDBScript = @"
+                string killSessionsScript = @"
                     use master; 
                     DECLARE @kill varchar(8000) = '';  
                     SELECT @kill = @kill + 'kill ' + CONVERT(varchar(5), session_id) + ';'  
@@ -32,7 +32,7 @@ namespace ElleLia
                     EXEC(@kill);
                 ";
 
-                SqlCommand cmd = new SqlCommand(restoreDBScript, conn);
+                SqlCommand cmd = new SqlCommand(killSessionsScript, conn);
                 cmd.Parameters.AddWithValue("@database", database);
 
                 cmd.ExecuteNonQuery();

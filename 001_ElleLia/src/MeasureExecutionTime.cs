@@ -9,8 +9,6 @@ namespace ElleLia
         /// no time is returned.
         /// </summary>
         public long Execute(Action action) {
-            long time = 0;
-
             Stopwatch stopWatch = new Stopwatch();
 
             stopWatch.Start();
@@ -19,9 +17,7 @@ namespace ElleLia
 
             stopWatch.Stop();
 
-            time = stopWatch.ElapsedMilliseconds;
-
-            return time;
+            return stopWatch.ElapsedMilliseconds;
         }
     }
 }

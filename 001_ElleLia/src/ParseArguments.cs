@@ -10,15 +10,15 @@ namespace ElleLia
         {
             // Even positions are treated as keys and the following odd position as their values:
             // "-action backup -db x" gives action=backup, db=x.
-            IEnumerable<string> arguments = args.Where((arg, idx) => idx % 2 == 0);
+            IEnumerable<string> keys = args.Where((arg, idx) => idx % 2 == 0);
 
             Dictionary<string, string> result = new Dictionary<string, string>();
 
-            foreach (string argument in arguments)
+            foreach (string key in keys)
             {
                 // IndexOf finds the first matching entry, so a key repeated later, or a key that
                 // also appears as an earlier value, reads the wrong value.
-                var pos = Array.IndexOf(args, argument);
+                var pos = Array.IndexOf(args, key);
                 string? value = null;
 
                 if (pos > -1 && pos + 1 < args.Length)
@@ -28,7 +28,7 @@ namespace ElleLia
 
                 // Every '-' in the key is removed, not only the leading one; a key in the last
                 // position gets an empty value.
-                result[argument.Replace("-", "")] = value ?? "";
+                result[key.Replace("-", "")] = value ?? "";
 
             }
             return result;            

@@ -5,7 +5,7 @@ namespace ElleLia
 {
     public class SqlServerVersion 
     {
-        static public bool AboveOrEqual2012(DBConnectionData dbData)
+        static public bool AboveOrEqual2016(DBConnectionData dbData)
         {
             string connString = GetConnectionString.Execute(dbData);
             SqlConnection conn = new SqlConnection(connString);
@@ -14,11 +14,11 @@ namespace ElleLia
             string? version = conn.ServerVersion;
             conn.Close();
 
-            int versionNumber = Convert.ToInt32( version.Split(".")[0] );
+            int majorVersion = Convert.ToInt32( version.Split(".")[0] );
 
             // The comparison is with major version 13, so a server reporting 11 or 12 returns
             // false.
-            return versionNumber >= 13;
+            return majorVersion >= 13;
         }
     }
 }
