@@ -45,7 +45,7 @@ namespace BrimeRixGui.Pages
             {
                 try
                 {
-                    using (var DBContext = new ObterDBContextGui().Executar())
+                    using (var dbContext = new ObterDBContextGui().Executar())
                     {
                         var input = new AlterarBanco.Input()
                         {
@@ -55,10 +55,10 @@ namespace BrimeRixGui.Pages
                             NomeBancoLocal = nomeBancoLocal
                         };
 
-                        var resultado = new AlterarBanco()._(input, DBContext, DadosConexaoSqlServer.ObterDadosConexao());
+                        var resultado = new AlterarBanco()._(input, dbContext, DadosConexaoSqlServer.ObterDadosConexao());
                         // Error E0009 is shown to the user in a dialog instead of going through
                         // the generic handling. The return still runs the finally block.
-                        if (resultado.Status == StatusOperacao.ERRO && resultado.Erro.CodigoErro == "E0009")
+                        if (resultado.Status == StatusOperacao.ERRO && resultado.Erro.CodigoErro == AlterarBanco.CODIGO_ERRO_BANCO_NAO_PODE_SER_ALTERADO)
                         {
                             // The dialog must be created on the UI thread, so the call is
                             // marshalled there and waits until the dialog is dismissed.

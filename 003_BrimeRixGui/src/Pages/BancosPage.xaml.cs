@@ -95,7 +95,7 @@ public partial class BancosPage : Page
 
                 dgBancos.ItemsSource = bancosCompletos.Select(b =>
                 {
-                    var item = new BancoItemLista
+                    return new BancoItemLista
                     {
                         Codigo = b.Codigo,
                         Nome = b.Nome,
@@ -119,8 +119,6 @@ public partial class BancosPage : Page
                         CriadoEm = b.DataCriacao,
                         AlteradoEm = b.DataAtualizacao
                     };
-
-                    return item;
                 }).ToList();
 
                 // When the search narrows the list to one bank, that bank becomes the shared

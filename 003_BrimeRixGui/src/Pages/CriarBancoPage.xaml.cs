@@ -48,9 +48,9 @@ namespace BrimeRixGui.Pages
             // read WPF controls.
             var nomeBancoLocal = txtNomeBancoLocal.Text;
             var codigoExterno = txtCodigoExterno.Text;
-            var descricaoCurta = txtNome.Text;
-            var descricaoLonga = txtDescricao.Text;
-            var usarComoComoNome = chkUsarCodigoComoNome.IsChecked.GetValueOrDefault();
+            var nome = txtNome.Text;
+            var descricao = txtDescricao.Text;
+            var usarCodigoComoNome = chkUsarCodigoComoNome.IsChecked.GetValueOrDefault();
 
             // finalizarProcesso runs from finally, so the loading window closes and OnFinalizado
             // fires on success, on a handled error and on an exception alike.
@@ -76,10 +76,10 @@ namespace BrimeRixGui.Pages
                         {
                             NomeBancoLocal = nomeBancoLocal,
                             CodigoExterno = codigoExterno,
-                            Nome = descricaoCurta,
-                            Descricao = descricaoLonga,
+                            Nome = nome,
+                            Descricao = descricao,
                             OidUsuario = UsuarioLogado.Obter().Oid,
-                            UsarCodigoComoNome = usarComoComoNome
+                            UsarCodigoComoNome = usarCodigoComoNome
                         },
                         db,
                         new ObterProximoCodigoBanco(),
@@ -90,7 +90,7 @@ namespace BrimeRixGui.Pages
                     {
                         // Error E0005 is shown to the user as a message; every other error goes
                         // through RBang so it reaches the generic exception handler.
-                        if (resultadoCriarNovoBanco.Erro?.CodigoErro == "E0005")
+                        if (resultadoCriarNovoBanco.Erro?.CodigoErro == CriarNovoBanco.CODIGO_ERRO_DADOS_INVALIDOS)
                         {
                             Dispatcher.Invoke(() =>
                             {

@@ -139,7 +139,7 @@ namespace BrimeRixGui.Pages
 
             // Opens the selected relative in a nested details page inside a custom-size dialog, so
             // lineage can be browsed recursively.
-            var janelaDetalhesBanco = new DetalhesBancoPage(new()
+            var paginaDetalhesBanco = new DetalhesBancoPage(new()
                 {
                     DadosBanco = new() {
                         Codigo = banco.Codigo,
@@ -150,7 +150,7 @@ namespace BrimeRixGui.Pages
                 });
 
             var janela = new DialogWindow(
-                janelaDetalhesBanco,
+                paginaDetalhesBanco,
                 DialogWindow.TamanhoDaJanela.TAMANHO_CUSTOMIZADO,
                 600,
                 800

@@ -69,11 +69,11 @@ public partial class DetalhesEdicaoBancoPage : Page
     private void ArquivoBanco_DoubleClick(object sender, RoutedEventArgs e)
     {
         var datagridRow = sender as DataGridRow;
-        var arquivoRowEmEdicao = datagridRow.Item as Model.ArquivoBanco;
+        var arquivo = datagridRow.Item as Model.ArquivoBanco;
 
         // Rows without a description open no dialog.
-        if (string.IsNullOrEmpty(arquivoRowEmEdicao.AlteracaoCompleta)) return;
-        new Mensagem("Consultando descrição do arquivo", arquivoRowEmEdicao.Nome ?? "", arquivoRowEmEdicao.AlteracaoCompleta ?? "")
+        if (string.IsNullOrEmpty(arquivo.AlteracaoCompleta)) return;
+        new Mensagem("Consultando descrição do arquivo", arquivo.Nome ?? "", arquivo.AlteracaoCompleta ?? "")
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner
         }.ShowDialog();
@@ -114,7 +114,7 @@ public partial class DetalhesEdicaoBancoPage : Page
 
     private void BotaoEditarArquivoBancoClicado(object sender, RoutedEventArgs e)
     {
-        var dataGridRow = (sender as Button).DataContext as Model.ArquivoBanco;
+        var arquivo = (sender as Button).DataContext as Model.ArquivoBanco;
 
         var paginaEdicao = new DetalhesEdicaoArquivoBancoPage(new DetalhesEdicaoArquivoBancoPage.Model
         {
@@ -125,8 +125,8 @@ public partial class DetalhesEdicaoBancoPage : Page
             },
             DadosArquivoBanco = new DetalhesEdicaoArquivoBancoPage.Model.ArquivoBanco
             {
-                Nome = dataGridRow.Nome,
-                Alteracao = dataGridRow.AlteracaoCompleta
+                Nome = arquivo.Nome,
+                Alteracao = arquivo.AlteracaoCompleta
             }
         });
 

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using MuDbData = BrimeRix.UseCases.SqlServer.ClonarBanco;
+using BrimeRix.UseCases.SqlServer;
 
 namespace BrimeRixGui.Pages;
 
@@ -26,7 +26,7 @@ public partial class DuplicarBancoPage : Page
         MessageBoxResult result = MessageBox.Show($"Confirma duplicação do banco {nomeBancoOrigem}?", "Confirmação", MessageBoxButton.YesNo, MessageBoxImage.Question);
         if (result == MessageBoxResult.Yes)
         {
-            var banco = new MuDbData();
+            var clonarBanco = new ClonarBanco();
 
             var loadingWindow = new BrimeRixGui.Windows.LoadingWindow();
             // The clone runs off the UI thread so the loading window stays responsive; failures go
@@ -35,7 +35,7 @@ public partial class DuplicarBancoPage : Page
             {
                 try
                 {
-                    banco._(new MuDbData.Input
+                    clonarBanco._(new ClonarBanco.Input
                     {
                         BancoOrigem = nomeBancoOrigem,
                         BancoDestino = nomeBancoDestino,

@@ -20,7 +20,7 @@ public partial class RestaurarSnapshotPage : Page
     {
         var loadingWindow = new LoadingWindow();
 
-        var banco = new RestaurarSnapshot();
+        var restaurarSnapshot = new RestaurarSnapshot();
         var nomeBanco = txtNomeBanco.Text.Trim();
         // The snapshot name follows the "<database>_snapshot" pattern, e.g. "Vendas" restores from
         // "Vendas_snapshot".
@@ -31,7 +31,7 @@ public partial class RestaurarSnapshotPage : Page
         {
             try
             {
-                banco._(new RestaurarSnapshot.Input
+                restaurarSnapshot._(new RestaurarSnapshot.Input
                 {
                     DadosConexao = DadosConexaoSqlServer.ObterDadosConexao() with { Banco = nomeBanco },
                     NomeSnapshot = nomeSnapshot,
